@@ -235,7 +235,7 @@ namespace PELBETOR.Gas
         private static string fDirTempDownloaded = "";
         private static string fDirTempGetNoid = "";
 
-        private static InfoDbPg InfoDbPg
+        internal static InfoDbPg InfoDbPg
         {
             get{
 

@@ -13,11 +13,13 @@ using System.Linq;
 using System.Management;
 using System.Net;
 using System.Reflection;
+using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Web.Script.Serialization;
 using System.Windows.Forms;
+using EGasFile = PELBETOR.UpdaterNet.GasFile;
 
 namespace PELBETOR.Gas
 {

@@ -18,7 +18,7 @@ namespace PELBETOR.UpdaterNet
     public static class ClsCustom
     {
         #region properties
-        public static readonly string UrlGas = @"https://script.google.com/macros/s/YOUR_SCRIPT_ID/exec";
+        public static readonly string UrlGas = System.Configuration.ConfigurationManager.AppSettings["UrlGas"] ?? @"https://script.google.com/macros/s/YOUR_SCRIPT_ID/exec";
 
         // true thi kiem tra int file download có destination fileversioninfo <= phien ban current thi download còn không false thi khi nào có update thong bao mới download để xử lý
         public static bool IsIsUpdateAvailableAndDownload = true;//IsIsUpdateAvailableAndDownload
@@ -137,7 +137,7 @@ namespace PELBETOR.UpdaterNet
                     File.WriteAllBytes(pathZipration, Properties.Resources.ZipExtractor);
                 }
 
-                StringBuilder argument = new StringBuilder("\"" + tempZipFilePath + "\" \"" + Process.GetCurrentProcess().MainModule.FileName + "\"");
+                StringBuilder argument = new StringBuilder("\"" + tempZipFilePath + "\" \"" + PathExeRuning + "\"");
 
                 string[] args = Environment.GetCommandLineArgs();
                 for (int i = 1; i < args.Length; i++)
@@ -287,9 +287,9 @@ namespace PELBETOR.UpdaterNet
         {
             Process thisProc = Process.GetCurrentProcess();
             string result = "";
-            result += "version=" + thisProc.MainModule.FileVersionInfo.FileVersion;
+            result += "version=" + FileVersionInfo.GetVersionInfo(PathExeRuning).FileVersion;
             result += "&mabvbh=" + _mabvbh;
-            result += "&nameExe=" + thisProc.MainModule.FileVersionInfo.OriginalFilename;
+            result += "&nameExe=" + FileVersionInfo.GetVersionInfo(PathExeRuning).OriginalFilename;
             result += "&machineName=" + Environment.MachineName;
             return UrlGas + "?" + result;
         }
@@ -407,11 +407,11 @@ namespace PELBETOR.UpdaterNet
                     MessageBox.Show("Không thể kiểm tra phiên bản mới. Vui lòng kiểm tra lại kết nối Internet.", "Kiểm tra phiên bản mới không thành công", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
-        private static string PathExeRuning
+        public static string PathExeRuning
         {
             get
             {
-                return Process.GetCurrentProcess().MainModule.FileName.Replace(".vshost", "");
+                return Application.ExecutablePath.Replace(".vshost", "");
             }
         }
         public static string PathDirExeRunning
@@ -421,7 +421,7 @@ namespace PELBETOR.UpdaterNet
                 return Path.GetDirectoryName(PathExeRuning) + "\\";
             }
         }
-        private static string NameExeRunning
+        public static string NameExeRunning
         {
             get
             {

@@ -1,0 +1,31 @@
+using System;
+using System.Linq;
+using System.Windows.Forms;
+using PELBETOR.Gas;
+using PELBETOR.UpdaterNet;
+
+namespace PELBETOR.Example
+{
+    // Phần khởi động của một chương trình module
+    static class Program
+    {
+        [STAThread]
+        static void Main(string[] args)
+        {
+            Application.EnableVisualStyles();
+            CommonMethod.CleanOldVersion();
+            CommonMethod.CleanLog();
+            var pgAppUpdate = PgApp.IsUpdateValiableOnPgAppByJson();
+            if (pgAppUpdate.Isupdate && PgApp.ShowDialogDownloadByJson(pgAppUpdate))
+                return;
+            PgApp.SendApplicationInfo();
+
+            Form mainForm = new Form { Text = PgApp.TenBV() };
+            if (args.Contains("activeuser"))
+                ClsCustom.StartActiveUser(CommonSystem.mabvbh);
+            else
+                mainForm.Load += (s, e) => ClsCustom.StartCustom(CommonSystem.mabvbh, false, mainForm, 2, true);
+            Application.Run(mainForm);
+        }
+    }
+}
