@@ -132,8 +132,8 @@ namespace PELBETOR.Gas
                 Stream requestStream = httpWebRequest.GetRequestStream();
                 requestStream.Write(bytes, 0, bytes.Length);
                 requestStream.Close();
-                Stream responseStream = httpWebRequest.GetResponse().GetResponseStream();
-                return new StreamReader(responseStream).ReadToEnd();
+                using (Stream responseStream = httpWebRequest.GetResponse().GetResponseStream())
+                    return new StreamReader(responseStream).ReadToEnd();
             }
             catch (Exception ex)
             {
@@ -153,8 +153,8 @@ namespace PELBETOR.Gas
                 Stream requestStream = httpWebRequest.GetRequestStream();
                 requestStream.Write(bytes, 0, bytes.Length);
                 requestStream.Close();
-                Stream responseStream = httpWebRequest.GetResponse().GetResponseStream();
-                return new StreamReader(responseStream).ReadToEnd();
+                using (Stream responseStream = httpWebRequest.GetResponse().GetResponseStream())
+                    return new StreamReader(responseStream).ReadToEnd();
             }
             catch (Exception ex)
             {
@@ -1558,6 +1558,9 @@ namespace PELBETOR.Gas
             return false;
         }
 
+        [ThreadStatic]
+        private static bool isLoggingNameOS;
+
         public static string NameOS
         {
             get
@@ -1575,7 +1578,12 @@ namespace PELBETOR.Gas
                 }
                 catch (Exception ex)
                 {
-                    CommonMethod.LogException(ex, "Lỗi xác định NameOS");
+                    if (!isLoggingNameOS)
+                    {
+                        isLoggingNameOS = true;
+                        CommonMethod.LogException(ex, "Lỗi xác định NameOS");
+                        isLoggingNameOS = false;
+                    }
                     return "UNKNOWN";
                 }
             }

@@ -43,8 +43,8 @@ namespace PELBETOR.Gas
                 // not 1.
                 request.ContentLength = (long)bytes.Length;
                 request.GetRequestStream().Write(bytes, 0, bytes.Length);
-                WebResponse response = request.GetResponse();
-                json = new StreamReader(response.GetResponseStream()).ReadToEnd();
+                using (WebResponse response = request.GetResponse())
+                    json = new StreamReader(response.GetResponseStream()).ReadToEnd();
                 return json;
             }
             catch (Exception ex)

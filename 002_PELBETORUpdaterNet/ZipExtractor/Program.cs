@@ -18,9 +18,7 @@ namespace ZipExtractor
             string arguments = args.Length > 2 ? args[2] : "";
 
             // chờ chương trình thoát hẳn
-            string nameProcess = Path.GetFileNameWithoutExtension(pathExe);
-            int idCurrent = Process.GetCurrentProcess().Id;
-            while (Process.GetProcessesByName(nameProcess).Any(x => x.Id != idCurrent))
+            while (IsRunning(pathExe))
                 Thread.Sleep(500);
 
             string dirExe = Path.GetDirectoryName(pathExe);
@@ -41,6 +39,27 @@ namespace ZipExtractor
                 }
             }
             Process.Start(new ProcessStartInfo(pathExe, arguments) { UseShellExecute = false });
+        }
+
+        static bool IsRunning(string pathExe)
+        {
+            string nameExe = Path.GetFileName(pathExe);
+            int idCurrent = Process.GetCurrentProcess().Id;
+            foreach (Process process in Process.GetProcesses())
+            {
+                if (process.Id == idCurrent) continue;
+                try
+                {
+                    if (process.ProcessName.Equals(Path.GetFileNameWithoutExtension(nameExe), StringComparison.OrdinalIgnoreCase))
+                        return true;
+                    // dưới Mono tên tiến trình là mono: xem dòng lệnh của tiến trình
+                    string pathCmdline = "/proc/" + process.Id + "/cmdline";
+                    if (File.Exists(pathCmdline) && File.ReadAllText(pathCmdline).Split('\0').Any(x => Path.GetFileName(x).Equals(nameExe, StringComparison.OrdinalIgnoreCase)))
+                        return true;
+                }
+                catch { }
+            }
+            return false;
         }
     }
 }
