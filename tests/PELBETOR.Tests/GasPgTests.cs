@@ -1,0 +1,147 @@
+using System;
+using System.IO;
+using System.Linq;
+using PELBETOR.Gas;
+using PELBETOR.UpdaterNet;
+using Xunit;
+using static PELBETOR.Tests.Helpers;
+
+namespace PELBETOR.Tests
+{
+    public class GasPgTests
+    {
+        const string Run = "xunit.console.exe";
+        static readonly string RunVersion = CommonVar.VersionExeRunning;
+
+        // G1: a missing UpdaterNet dll comes back from its large object; the versions decide whether to update
+        [Fact]
+        public void IsUpdateValiableOnPgApp_RestoresDllAndComparesVersions()
+        {
+            var pathDll = Path.Combine(DirExe, "PELBETOR.UpdaterNet.dll");
+            var bytes = File.ReadAllBytes(pathDll);
+            Assert.NotEmpty(ClsCustom.UrlGas);
+            try
+            {
+                ClearModule(Run);
+                AddModuleRow(Run, Run, RunVersion, null);
+                AddModuleRow(Run, "PELBETOR.UpdaterNet.dll", "", bytes);
+                File.Delete(pathDll);
+
+                Assert.False(PgApp.IsUpdateValiableOnPgApp());
+                Assert.Equal(bytes, File.ReadAllBytes(pathDll));
+
+                AddModuleRow(Run, "Missing.dat", "", null);
+                Assert.True(PgApp.IsUpdateValiableOnPgApp());
+
+                ClearModule(Run);
+                AddModuleRow(Run, Run, "1.0.0.0", null);          // older than FinishDevelopVer
+                Assert.False(PgApp.IsUpdateValiableOnPgApp());
+
+                ClearModule(Run);
+                AddModuleRow(Run, Run, "99.0.0.0", null);
+                Assert.True(PgApp.IsUpdateValiableOnPgApp());
+
+                ClearModule(Run);
+                Assert.False(PgApp.IsUpdateValiableOnPgApp());
+            }
+            finally
+            {
+                if (!File.Exists(pathDll)) File.WriteAllBytes(pathDll, bytes);
+                ClearModule(Run);
+            }
+        }
+
+        // G2: the list holds the rows whose file is missing or of another version
+        [Fact]
+        public void IsUpdateValiableOnPgAppByJson_ListsWhatNeedsUpdate()
+        {
+            try
+            {
+                ClearModule(Run);
+                Assert.False(PgApp.IsUpdateValiableOnPgAppByJson().Isupdate);
+
+                AddModuleRow(Run, Run, RunVersion, null);
+                AddModuleRow(Run, "Missing.dat", "", new byte[] { 1 });
+                AddModuleRow(Run, "PELBETOR.dll", "9.9.9.9", null);
+                AddModuleRow(Run, "PELBETOR.Common.dll", CommonMethod.GetVersionStringFile(Path.Combine(DirExe, "PELBETOR.Common.dll")), null);
+
+                var update = PgApp.IsUpdateValiableOnPgAppByJson();
+
+                Assert.True(update.Isupdate);
+                Assert.Equal(new[] { "Missing.dat", "PELBETOR.dll" }, update.DsUpdate.Select(x => x.name).OrderBy(x => x).ToArray());
+            }
+            finally
+            {
+                ClearModule(Run);
+            }
+        }
+
+        // G3: nothing to update: the dialog closes without starting ZipExtractor
+        [Fact]
+        public void ShowDialogDownload_NothingToUpdate()
+        {
+            ClearModule(Run);
+            Assert.False(PgApp.ShowDialogDownload());
+            Assert.False(PgApp.ShowDialogDownloadByJson(new EPgAppUpdate()));
+        }
+
+        // G3 through the example: the missing file comes from its large object, the program restarts and shows TenBV
+        [Fact]
+        public void Example_InstallsMissingFileFromPostgres()
+        {
+            const string runExample = "PELBETOR.Example.exe";
+            var dir = CopyExample();
+            File.WriteAllText(Path.Combine(dir, "InfoDbPg.json"), "{\"VersionPg\":\"15\",\"Mabvbh\":\"79001\",\"Tenbv\":\"Benh vien A\"}");
+            ClearModule(runExample);
+            AddModuleRow(runExample, runExample, "1.0.0.0", null);
+            AddModuleRow(runExample, "Extra2.dat", "", System.Text.Encoding.UTF8.GetBytes("pg data"));
+            var process = StartExample(dir, "");
+            try
+            {
+                Assert.True(WaitFor(() => File.Exists(Path.Combine(dir, "Extra2.dat")) && InfoCount(dir) >= 1, 90));
+                Assert.Equal("pg data", File.ReadAllText(Path.Combine(dir, "Extra2.dat")));
+                var info = File.ReadAllText(GasFiles("ClientConnection/1.ApplicationInfo/[" + Path.GetFileName(dir) + "]").First());
+                Assert.Contains("TenBV:79001-Benh vien A", info);
+            }
+            finally
+            {
+                KillGroup(process);
+                ClearModule(runExample);
+            }
+        }
+
+        // G4
+        [Fact]
+        public void VersionPgAndTenBV_ReadInfoDbPg()
+        {
+            try
+            {
+                Assert.Null(PgApp.VersionPg());
+                Assert.Equal("-", PgApp.TenBV());
+                File.WriteAllText(CommonVar.PathInfoDbPg, "{\"VersionPg\":\"15.2\",\"Mabvbh\":\"79001\",\"Tenbv\":\"BV A\"}");
+                Assert.Equal("15.2", PgApp.VersionPg());
+                Assert.Equal("79001-BV A", PgApp.TenBV());
+                Assert.Equal("79001", CommonSystem.mabvbh);
+                File.WriteAllText(CommonVar.PathInfoDbPg, "{not json");
+                Assert.Equal("-", PgApp.TenBV());
+            }
+            finally
+            {
+                File.Delete(CommonVar.PathInfoDbPg);
+            }
+        }
+
+        // G5
+        [Fact]
+        public void SendApplicationInfo_WritesInfoOnGas()
+        {
+            var before = GasFiles("ClientConnection/1.ApplicationInfo").Length;
+            PgApp.SendApplicationInfo();
+            var files = GasFiles("ClientConnection/1.ApplicationInfo");
+            Assert.Equal(before + 1, files.Length);
+            var newest = files.OrderBy(x => new FileInfo(x).LastWriteTime).Last();
+            Assert.Contains("[" + CommonVar.NameDirExeRunning + "]", newest);
+            Assert.Contains("|xunit.console.exe|", File.ReadAllText(newest));
+        }
+    }
+}
