@@ -20,7 +20,7 @@ namespace PELBETOR.UpdaterNet
         public static event ApplicationExitEventHandler ApplicationExitEvent;
 
         public static string InstallerArgs;
-        public static bool RunUpdateAsAdmin = true;
+        public static bool RunUpdateAsAdmin;
         public static bool Mandatory;
         public static bool ReportErrors;
         public static bool OpenDownloadPage;
