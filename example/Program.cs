@@ -21,11 +21,17 @@ namespace PELBETOR.Example
             PgApp.SendApplicationInfo();
 
             Form mainForm = new Form { Text = PgApp.TenBV() };
+            StartUpdaterNet(args, mainForm);
+            Application.Run(mainForm);
+        }
+
+        // Cần PELBETOR.UpdaterNet.dll: chỉ gọi sau phần PostgreSQL, phần có thể lấy lại dll đó
+        static void StartUpdaterNet(string[] args, Form mainForm)
+        {
             if (args.Contains("activeuser"))
                 ClsCustom.StartActiveUser(CommonSystem.mabvbh);
             else
                 mainForm.Load += (s, e) => ClsCustom.StartCustom(CommonSystem.mabvbh, false, mainForm, 2, true);
-            Application.Run(mainForm);
         }
     }
 }

@@ -29,6 +29,13 @@ def gas_file(base, rel):
     return {"name": os.path.basename(rel), "md5Checksum": md5, "downloadUrl": base_url + "/file/" + quote(rel)}
 
 
+def as_version(text):
+    try:
+        return tuple(int(x) for x in text.split("."))
+    except ValueError:
+        return ()
+
+
 class Handler(BaseHTTPRequestHandler):
     def answer(self, body, code=200, kind="application/json"):
         data = body if isinstance(body, bytes) else body.encode("utf-8")
@@ -66,10 +73,10 @@ class Handler(BaseHTTPRequestHandler):
         if "name" in q:
             return self.file_json(os.path.join("ApplicationExe", q["name"]))
         if "nameExe" in q:
-            return self.update_info(q["nameExe"])
+            return self.update_info(q["nameExe"], q.get("version", ""))
         self.answer("", 404)
 
-    def update_info(self, name_exe):
+    def update_info(self, name_exe, asked):
         folder = safe_path("HosApplication", name_exe)
         info = {"version": "0.0.0.0", "changelog": "", "mandatory": False, "url": ""}
         if folder and os.path.isdir(folder):
@@ -77,7 +84,8 @@ class Handler(BaseHTTPRequestHandler):
                 info["version"] = f.read().strip()
             files = [gas_file(ROOT, os.path.relpath(os.path.join(folder, n), ROOT))
                      for n in sorted(os.listdir(folder)) if n != "version.txt"]
-            info["url"] = json.dumps(files)
+            if as_version(info["version"]) > as_version(asked):
+                info["url"] = json.dumps(files)
         self.answer(json.dumps(info))
 
     def do_POST(self):

@@ -885,7 +885,7 @@ namespace PELBETOR.Gas
         {
             try
             {
-                List<T> entityOnGas = row.Table.ToListEntityOnGas<T>();
+                List<T> entityOnGas = new[] { row }.CopyToDataTable().ToListEntityOnGas<T>();
                 if (entityOnGas != null && entityOnGas.Any<T>())
                     return Enumerable.First<T>((IEnumerable<T>)entityOnGas);
                 return default(T);

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Windows.Forms;
 using Newtonsoft.Json;
 using PELBETOR.UpdaterNet;
 
@@ -11,11 +12,11 @@ namespace PELBETOR.Gas
 {
     public static class CommonVar
     {
-        public static string PathExeRuning => ClsCustom.PathExeRuning;
+        public static string PathExeRuning => Application.ExecutablePath.Replace(".vshost", "");
 
-        public static string PathDirExeRunning => ClsCustom.PathDirExeRunning;
+        public static string PathDirExeRunning => Path.GetDirectoryName(PathExeRuning) + "\\";
 
-        public static string NameExeRunning => ClsCustom.NameExeRunning;
+        public static string NameExeRunning => Path.GetFileName(PathExeRuning);
 
         /// <summary>
         /// Tên thư mục chứa chương trình

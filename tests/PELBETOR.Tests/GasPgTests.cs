@@ -51,6 +51,35 @@ namespace PELBETOR.Tests
             }
         }
 
+        // G1 through the example: started without the UpdaterNet and Newtonsoft dlls, it writes both back and opens its window
+        [Fact]
+        public void Example_RestoresMissingDllsFromPostgres()
+        {
+            const string runExample = "PELBETOR.Example.exe";
+            var dir = CopyExample();
+            var names = new[] { "PELBETOR.UpdaterNet.dll", "Newtonsoft.Json.dll" };
+            var bytes = names.Select(x => File.ReadAllBytes(Path.Combine(dir, x))).ToArray();
+            ClearModule(runExample);
+            for (int i = 0; i < names.Length; i++)
+            {
+                AddModuleRow(runExample, names[i], "", bytes[i]);
+                File.Delete(Path.Combine(dir, names[i]));
+            }
+            var process = StartExample(dir, "");
+            try
+            {
+                Assert.True(WaitFor(() => InfoCount(dir) >= 1, 90));
+                for (int i = 0; i < names.Length; i++)
+                    Assert.Equal(bytes[i], File.ReadAllBytes(Path.Combine(dir, names[i])));
+                Assert.False(WaitFor(() => !Runs(Path.Combine(dir, runExample)), 5));
+            }
+            finally
+            {
+                KillGroup(process);
+                ClearModule(runExample);
+            }
+        }
+
         // G2: the list holds the rows whose file is missing or of another version
         [Fact]
         public void IsUpdateValiableOnPgAppByJson_ListsWhatNeedsUpdate()

@@ -114,7 +114,7 @@ namespace PELBETOR.Tests
             Assert.Equal("[{\"id\":1,\"name\":\"Ánh\"},{\"id\":2,\"name\":\"Bình\"}]", CommonMethod.SerializeJson(table));
             var rows = table.ToListEntityOnGas<Row>();
             Assert.Equal(new[] { "Ánh", "Bình" }, rows.Select(x => x.name));
-            Assert.Equal(1, table.Rows[1].ToNewEntityOnGas<Row>().id);
+            Assert.Equal(2, table.Rows[1].ToNewEntityOnGas<Row>().id);
             Assert.Empty(table.Clone().ToListEntityOnGas<Row>());
             Assert.Equal("", CommonMethod.SerializeJsonDatatable(table.Clone()));
             Assert.Equal(2, CommonMethod.DeserializeJson<Row>("{\"id\":2}").id);

@@ -43,8 +43,28 @@ namespace PELBETOR.Tests
         public static bool WaitFor(Func<bool> condition, int seconds)
         {
             for (var end = DateTime.Now.AddSeconds(seconds); DateTime.Now < end; Thread.Sleep(300))
-                if (condition()) return true;
+                try
+                {
+                    if (condition()) return true;
+                }
+                catch (IOException) { }     // a file in the middle of being replaced
             return condition();
+        }
+
+        /// <summary>Whether a running process has <paramref name="text"/> in its command line (arguments joined by spaces).</summary>
+        public static bool Runs(string text)
+        {
+            return Directory.GetDirectories("/proc").Any(x =>
+            {
+                try
+                {
+                    return File.ReadAllText(x + "/cmdline").Replace('\0', ' ').Contains(text);
+                }
+                catch (Exception)
+                {
+                    return false;
+                }
+            });
         }
 
         public static object Sql(string sql, params object[] values)
@@ -85,7 +105,7 @@ namespace PELBETOR.Tests
 
         public static Process StartExample(string dir, string args)
         {
-            var info = new ProcessStartInfo("setsid", "mono PELBETOR.Example.exe " + args) { WorkingDirectory = dir, UseShellExecute = false };
+            var info = new ProcessStartInfo("setsid", "mono " + Path.Combine(dir, "PELBETOR.Example.exe") + " " + args) { WorkingDirectory = dir, UseShellExecute = false };
             info.EnvironmentVariables["MONO_IOMAP"] = "all";
             return Process.Start(info);
         }

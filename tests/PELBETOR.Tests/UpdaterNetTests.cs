@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -36,18 +37,35 @@ namespace PELBETOR.Tests
             }
         }
 
-        // U2, U4: the active user's update replaces an old file and starts the program again with its argument
+        // U2, U4: nothing newer: the window stays; a newer example: the active user's update installs it with an old file's
+        // new content, starts it again with its argument, and the new version keeps its window open
         [Fact]
-        public void StartActiveUser_ReplacesAnOldFileAndRestarts()
+        public void StartActiveUser_InstallsTheNewerVersionAndRestarts()
         {
             var dir = CopyExample();
+            var pathExe = Path.Combine(dir, "PELBETOR.Example.exe");
             File.WriteAllText(Path.Combine(dir, "Extra.dat"), "old");
-            WriteGasFile(ReleaseDir + "/version.txt", "9.0.0.0");
+            WriteGasFile(ReleaseDir + "/version.txt", "1.0.0.0");
             WriteGasFile(ReleaseDir + "/Extra.dat", "new");
             var process = StartExample(dir, "activeuser");
             try
             {
-                Assert.True(WaitFor(() => File.ReadAllText(Path.Combine(dir, "Extra.dat")) == "new" && InfoCount(dir) >= 2, 90));
+                Assert.True(WaitFor(() => InfoCount(dir) >= 1, 90));
+                Assert.False(WaitFor(() => !Runs(pathExe + " activeuser"), 5));
+                Assert.Equal("old", File.ReadAllText(Path.Combine(dir, "Extra.dat")));
+                KillGroup(process);
+
+                WriteGasFile(ReleaseDir + "/version.txt", "2.0.0.0");
+                var version = WriteGasFile(ReleaseDir + "/Version.cs", "[assembly: System.Reflection.AssemblyFileVersion(\"2.0.0.0\")]");
+                var source = Path.GetFullPath(Path.Combine(DirExe, "../../../../../example/Program.cs"));
+                Process.Start(new ProcessStartInfo("mcs", "-target:winexe -out:" + Path.Combine(GasRoot, ReleaseDir, "PELBETOR.Example.exe") +
+                    " -r:System.Windows.Forms.dll -r:" + Path.Combine(dir, "PELBETOR.Gas.dll") + " -r:" + Path.Combine(dir, "PELBETOR.UpdaterNet.dll") +
+                    " " + source + " " + version) { UseShellExecute = false }).WaitForExit();
+                File.Delete(version);
+                process = StartExample(dir, "activeuser");
+                Assert.True(WaitFor(() => File.ReadAllText(Path.Combine(dir, "Extra.dat")) == "new" && InfoCount(dir) >= 3, 90));
+                Assert.Equal("2.0.0.0", FileVersionInfo.GetVersionInfo(pathExe).FileVersion);
+                Assert.False(WaitFor(() => !Runs(pathExe + " activeuser"), 5));
             }
             finally
             {
