@@ -11,6 +11,7 @@ namespace PELBETOR.Tests
     public class GasPgTests
     {
         const string Run = "xunit.console.exe";
+        const string RunExample = "PELBETOR.Example.exe";
         static readonly string RunVersion = CommonVar.VersionExeRunning;
 
         // G1: a missing UpdaterNet dll comes back from its large object; the versions decide whether to update
@@ -55,14 +56,13 @@ namespace PELBETOR.Tests
         [Fact]
         public void Example_RestoresMissingDllsFromPostgres()
         {
-            const string runExample = "PELBETOR.Example.exe";
             var dir = CopyExample();
             var names = new[] { "PELBETOR.UpdaterNet.dll", "Newtonsoft.Json.dll" };
             var bytes = names.Select(x => File.ReadAllBytes(Path.Combine(dir, x))).ToArray();
-            ClearModule(runExample);
+            ClearModule(RunExample);
             for (int i = 0; i < names.Length; i++)
             {
-                AddModuleRow(runExample, names[i], "", bytes[i]);
+                AddModuleRow(RunExample, names[i], "", bytes[i]);
                 File.Delete(Path.Combine(dir, names[i]));
             }
             var process = StartExample(dir, "");
@@ -71,12 +71,12 @@ namespace PELBETOR.Tests
                 Assert.True(WaitFor(() => InfoCount(dir) >= 1, 90));
                 for (int i = 0; i < names.Length; i++)
                     Assert.Equal(bytes[i], File.ReadAllBytes(Path.Combine(dir, names[i])));
-                Assert.False(WaitFor(() => !Runs(Path.Combine(dir, runExample)), 5));
+                Assert.False(WaitFor(() => !Runs(Path.Combine(dir, RunExample)), 5));
             }
             finally
             {
                 KillGroup(process);
-                ClearModule(runExample);
+                ClearModule(RunExample);
             }
         }
 
@@ -118,12 +118,11 @@ namespace PELBETOR.Tests
         [Fact]
         public void Example_InstallsMissingFileFromPostgres()
         {
-            const string runExample = "PELBETOR.Example.exe";
             var dir = CopyExample();
             File.WriteAllText(Path.Combine(dir, "InfoDbPg.json"), "{\"VersionPg\":\"15\",\"Mabvbh\":\"79001\",\"Tenbv\":\"Benh vien A\"}");
-            ClearModule(runExample);
-            AddModuleRow(runExample, runExample, "1.0.0.0", null);
-            AddModuleRow(runExample, "Extra2.dat", "", System.Text.Encoding.UTF8.GetBytes("pg data"));
+            ClearModule(RunExample);
+            AddModuleRow(RunExample, RunExample, "1.0.0.0", null);
+            AddModuleRow(RunExample, "Extra2.dat", "", System.Text.Encoding.UTF8.GetBytes("pg data"));
             var process = StartExample(dir, "");
             try
             {
@@ -135,7 +134,7 @@ namespace PELBETOR.Tests
             finally
             {
                 KillGroup(process);
-                ClearModule(runExample);
+                ClearModule(RunExample);
             }
         }
 

@@ -18,6 +18,7 @@ namespace PELBETOR.Tests
     {
         public static readonly string GasRoot = Environment.GetEnvironmentVariable("PELBETOR_GAS_ROOT");
         public static readonly string DirExe = Path.GetDirectoryName(ClsCustom.PathExeRuning);
+        public static readonly string DirExample = Path.GetFullPath(Path.Combine(DirExe, "../../../../../example"));
 
         public static string NewTempDir()
         {
@@ -96,7 +97,7 @@ namespace PELBETOR.Tests
         /// <summary>Copies the example program into a folder of its own and starts it there in a process group of its own.</summary>
         public static string CopyExample()
         {
-            var dir = Path.GetFullPath(Path.Combine(DirExe, "../../../../../example/bin/Debug/net48"));
+            var dir = Path.Combine(DirExample, "bin/Debug/net48");
             var copy = NewTempDir();
             foreach (var file in Directory.GetFiles(dir))
                 File.Copy(file, Path.Combine(copy, Path.GetFileName(file)));

@@ -57,7 +57,7 @@ namespace PELBETOR.Tests
 
                 WriteGasFile(ReleaseDir + "/version.txt", "2.0.0.0");
                 var version = WriteGasFile(ReleaseDir + "/Version.cs", "[assembly: System.Reflection.AssemblyFileVersion(\"2.0.0.0\")]");
-                var source = Path.GetFullPath(Path.Combine(DirExe, "../../../../../example/Program.cs"));
+                var source = Path.Combine(DirExample, "Program.cs");
                 Process.Start(new ProcessStartInfo("mcs", "-target:winexe -out:" + Path.Combine(GasRoot, ReleaseDir, "PELBETOR.Example.exe") +
                     " -r:System.Windows.Forms.dll -r:" + Path.Combine(dir, "PELBETOR.Gas.dll") + " -r:" + Path.Combine(dir, "PELBETOR.UpdaterNet.dll") +
                     " " + source + " " + version) { UseShellExecute = false }).WaitForExit();
