@@ -85,7 +85,7 @@ namespace PELBETOR.UpdaterNet
         }
         public static void RunZipExtractor(string pathFile)
         {
-            string tempZipFilePath = Path.GetTempFileName() + ".zip";
+            string tempZipFilePath = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".zip");
             while (File.Exists(tempZipFilePath))
             {
                 try
@@ -94,7 +94,7 @@ namespace PELBETOR.UpdaterNet
                 }
                 catch
                 {
-                    tempZipFilePath = Path.GetTempFileName() + ".zip";
+                    tempZipFilePath = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".zip");
                     continue;
                 }
                 break;
@@ -545,7 +545,7 @@ namespace PELBETOR.UpdaterNet
                     i++;
                 }
 
-                return pathDownload;
+                return GetMD5Checksum(pathDownload).ToUpper() == gasFile.md5Checksum.ToUpper() ? pathDownload : "";
             }
             catch (Exception ex)
             {

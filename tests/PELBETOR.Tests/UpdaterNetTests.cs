@@ -113,6 +113,8 @@ namespace PELBETOR.Tests
             Assert.Equal(path, ClsCustom.DownloadGasFile(gasFile));
             // a name leaving the download folder is refused
             Assert.Equal("", ClsCustom.DownloadGasFile(new GasFile { name = "../escape.dat", md5Checksum = "", downloadUrl = gasFile.downloadUrl }));
+            // a download whose md5 never matches is not handed on to be installed
+            Assert.Equal("", ClsCustom.DownloadGasFile(new GasFile { name = "Bad.dat", md5Checksum = "00", downloadUrl = new Uri(source).AbsoluteUri }));
         }
 
         [Fact]
