@@ -52,7 +52,7 @@ namespace PELBETOR.Gas
             catch (System.Exception ex)
             {
                 CommonMethod.LogException(ex, new StackFrame().GetMethod());
-                return true;
+                return false;
             }
         }
 
@@ -97,7 +97,7 @@ namespace PELBETOR.Gas
                         var drs = dataTable.AsEnumerable().Where(row => CommonMethod.EqualsIgnoreCase(row["name"]?.ToString() ?? "", x));
                         if (drs != null && drs.Any())
                         {
-                            var noid = Convert.ToInt32(Convert.ToDecimal(drs.First()["noid"]));
+                            var noid = drs.First()["noid"] is DBNull ? 0 : Convert.ToInt32(Convert.ToDecimal(drs.First()["noid"]));
                             if (noid > 0)
                             {
                                 var bytes = CmdOver.App.GetLargeObject(noid);
@@ -172,7 +172,7 @@ namespace PELBETOR.Gas
                         var drs = dataTable.AsEnumerable().Where(row => CommonMethod.EqualsIgnoreCase(row["name"]?.ToString() ?? "", x));
                         if (drs != null && drs.Any())
                         {
-                            var noid = Convert.ToInt32(Convert.ToDecimal(drs.First()["noid"]));
+                            var noid = drs.First()["noid"] is DBNull ? 0 : Convert.ToInt32(Convert.ToDecimal(drs.First()["noid"]));
                             if (noid > 0)
                             {
                                 var bytes = CmdOver.App.GetLargeObject(noid);

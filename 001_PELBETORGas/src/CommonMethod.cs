@@ -191,16 +191,22 @@ namespace PELBETOR.Gas
             byte[] bytes3 = Encoding.UTF8.GetBytes(s1);
             requestStream.Write(bytes3, 0, bytes3.Length);
             FileStream fileStream = new FileStream(file, FileMode.Open, FileAccess.Read);
-            byte[] buffer = new byte[4096];
-            while (true)
+            try
             {
-                int count;
-                if ((count = fileStream.Read(buffer, 0, buffer.Length)) != 0)
-                    requestStream.Write(buffer, 0, count);
-                else
-                    break;
+                byte[] buffer = new byte[4096];
+                while (true)
+                {
+                    int count;
+                    if ((count = fileStream.Read(buffer, 0, buffer.Length)) != 0)
+                        requestStream.Write(buffer, 0, count);
+                    else
+                        break;
+                }
             }
-            fileStream.Close();
+            finally
+            {
+                fileStream.Close();
+            }
             byte[] bytes4 = Encoding.ASCII.GetBytes("\r\n--" + str + "--\r\n");
             requestStream.Write(bytes4, 0, bytes4.Length);
             requestStream.Close();
@@ -211,6 +217,7 @@ namespace PELBETOR.Gas
                 Stream responseStream = webResponse.GetResponseStream();
                 StreamReader streamReader = new StreamReader(responseStream);
                 Console.WriteLine(string.Format("File uploaded, server response is: {0}", (object)streamReader.ReadToEnd()));
+                webResponse.Close();
             }
             catch (Exception ex)
             {
@@ -325,7 +332,7 @@ namespace PELBETOR.Gas
                             File.Copy(pathFile1, pathFile, true);
                         }
                         catch (Exception ex)
-                        { }
+                        { return ""; }
                     }
                     finally
                     {
@@ -695,7 +702,7 @@ namespace PELBETOR.Gas
                 return input;
             if (pattern == "")
                 return input;
-            return Regex.Replace(input, pattern, replacement, RegexOptions.IgnoreCase);
+            return Regex.Replace(input, Regex.Escape(pattern), replacement, RegexOptions.IgnoreCase);
         }
 
         public static string GetFileName(this string path)
@@ -1440,7 +1447,7 @@ namespace PELBETOR.Gas
             Process[] processesByName = Process.GetProcessesByName(currentProcess.ProcessName);
             if (processesByName != null && processesByName.Length > 1)
             {
-                IEnumerable<Process> source = Enumerable.Where<Process>((IEnumerable<Process>)Enumerable.ToList<Process>((IEnumerable<Process>)processesByName), (Func<Process, bool>)(x => x.Id != currentProcess.Id && CommonMethod.EqualsIgnoreCase(x.MainModule.FileName, CommonVar.PathExeRuning)));
+                IEnumerable<Process> source = Enumerable.Where<Process>((IEnumerable<Process>)Enumerable.ToList<Process>((IEnumerable<Process>)processesByName), (Func<Process, bool>)(x => { try { return x.Id != currentProcess.Id && CommonMethod.EqualsIgnoreCase(x.MainModule.FileName, CommonVar.PathExeRuning); } catch { return false; } }));
                 if (source != null && source.Any<Process>())
                     return true;
             }
@@ -1568,11 +1575,14 @@ namespace PELBETOR.Gas
                 try
                 {
                     string str = string.Empty;
-                    ManagementObjectSearcher objectSearcher = new ManagementObjectSearcher("SELECT Caption FROM Win32_OperatingSystem");
-                    foreach (ManagementObject current in objectSearcher.Get())
+                    using (ManagementObjectSearcher objectSearcher = new ManagementObjectSearcher("SELECT Caption FROM Win32_OperatingSystem"))
+                    using (ManagementObjectCollection collection = objectSearcher.Get())
                     {
-                        str = current["Caption"].ToString();
-                        break;
+                        foreach (ManagementObject current in collection)
+                        {
+                            str = current["Caption"].ToString();
+                            break;
+                        }
                     }
                     return str;
                 }

@@ -42,7 +42,8 @@ namespace PELBETOR.Gas
                 // ContentLength is the UTF-8 byte count, not the string length; for "é" it is 2,
                 // not 1.
                 request.ContentLength = (long)bytes.Length;
-                request.GetRequestStream().Write(bytes, 0, bytes.Length);
+                using (Stream requestStream = request.GetRequestStream())
+                    requestStream.Write(bytes, 0, bytes.Length);
                 using (WebResponse response = request.GetResponse())
                     json = new StreamReader(response.GetResponseStream()).ReadToEnd();
                 return json;

@@ -25,9 +25,16 @@ namespace PELBETOR.Tests
             {
                 ClearModule(Run);
                 AddModuleRow(Run, Run, RunVersion, null);
-                AddModuleRow(Run, "PELBETOR.UpdaterNet.dll", "", bytes);
+                AddModuleRow(Run, "PELBETOR.UpdaterNet.dll", "", null);
+                Sql("UPDATE public.module SET noid = NULL WHERE run = @p0", Run);
                 File.Delete(pathDll);
+                // a row with no large object: the dll stays missing, which asks for an update
+                Assert.True(PgApp.IsUpdateValiableOnPgApp());
+                Assert.Equal(new[] { "PELBETOR.UpdaterNet.dll" }, PgApp.IsUpdateValiableOnPgAppByJson().DsUpdate.Select(x => x.name).ToArray());
 
+                ClearModule(Run);
+                AddModuleRow(Run, Run, RunVersion, null);
+                AddModuleRow(Run, "PELBETOR.UpdaterNet.dll", "", bytes);
                 Assert.False(PgApp.IsUpdateValiableOnPgApp());
                 Assert.Equal(bytes, File.ReadAllBytes(pathDll));
 
