@@ -54,6 +54,7 @@ namespace PELBETOR.UpdaterNet
                 }
                 catch
                 {
+                    lstDownloaded.Clear();
                     try
                     {
                         var gasFile = JsonConvert.DeserializeObject<GasFile>(_downloadURL);
@@ -545,7 +546,9 @@ namespace PELBETOR.UpdaterNet
                     i++;
                 }
 
-                return GetMD5Checksum(pathDownload).ToUpper() == gasFile.md5Checksum.ToUpper() ? pathDownload : "";
+                if (GetMD5Checksum(pathDownload).ToUpper() != gasFile.md5Checksum.ToUpper())
+                    throw new InvalidDataException("Sai md5 tập tin tải về: " + gasFile.name);
+                return pathDownload;
             }
             catch (Exception ex)
             {

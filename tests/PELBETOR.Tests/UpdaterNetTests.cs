@@ -113,8 +113,6 @@ namespace PELBETOR.Tests
             Assert.Equal(path, ClsCustom.DownloadGasFile(gasFile));
             // a name leaving the download folder is refused
             Assert.Equal("", ClsCustom.DownloadGasFile(new GasFile { name = "../escape.dat", md5Checksum = "", downloadUrl = gasFile.downloadUrl }));
-            // a download whose md5 never matches is not handed on to be installed
-            Assert.Equal("", ClsCustom.DownloadGasFile(new GasFile { name = "Bad.dat", md5Checksum = "00", downloadUrl = new Uri(source).AbsoluteUri }));
         }
 
         [Fact]
@@ -122,6 +120,13 @@ namespace PELBETOR.Tests
         {
             Assert.Equal("", ClsCustom.DownloadFile("not json"));
             Assert.Equal("", ClsCustom.DownloadFile("[]"));
+            // a file whose md5 never matches: nothing of the update is installed, not even the good file before it
+            var source = Path.Combine(NewTempDir(), "Good.dat");
+            File.WriteAllText(source, "good");
+            var url = new Uri(source).AbsoluteUri;
+            Assert.Equal("", ClsCustom.DownloadFile(Newtonsoft.Json.JsonConvert.SerializeObject(new[] {
+                new GasFile { name = "Good.dat", md5Checksum = ClsCustom.GetMD5Checksum(source), downloadUrl = url },
+                new GasFile { name = "Bad.dat", md5Checksum = "00", downloadUrl = url } })));
             Assert.Equal("", ClsCustom.ZipFilesAfterDownload(new List<string>()));
         }
 
