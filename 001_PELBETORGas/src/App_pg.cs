@@ -91,8 +91,8 @@ namespace PELBETOR.Gas
 
                 new List<string>() { "PELBETOR.UpdaterNet.dll", "Newtonsoft.Json.dll"}.ForEach(x =>
                 {
-                    var pa8 = CommonMethod.CombinePath(PathDirExeRunning, x);
-                    if (!CommonMethod.ExistsFile(pa8))
+                    var pathDll = CommonMethod.CombinePath(PathDirExeRunning, x);
+                    if (!CommonMethod.ExistsFile(pathDll))
                     {
                         var drs = dataTable.AsEnumerable().Where(row => CommonMethod.EqualsIgnoreCase(row["name"]?.ToString() ?? "", x));
                         if (drs != null && drs.Any())
@@ -102,7 +102,7 @@ namespace PELBETOR.Gas
                             {
                                 var bytes = CmdOver.App.GetLargeObject(noid);
                                 if (bytes != null)
-                                    CommonMethod.WriteBytesByTemp(bytes, pa8);
+                                    CommonMethod.WriteBytesByTemp(bytes, pathDll);
                             }
                         }
                     }
@@ -115,18 +115,18 @@ namespace PELBETOR.Gas
                     if (drs == null || !drs.Any())
                         return false;
                     var version_file = drs.First()["version_file"]?.ToString() ?? "";
-                    Version dbVerion = new Version(1, 1, 1, 1);
+                    Version dbVersion = new Version(1, 1, 1, 1);
                     try
                     {
-                        dbVerion = new Version(version_file);
+                        dbVersion = new Version(version_file);
                     }
                     catch { }
 
                     Version FinishDevelopVer = new Version(1, 18, 829, 0);
                     Version gasVersion = new Version(CommonVar.VersionExeRunning);
 
-                    if (dbVerion < FinishDevelopVer) return false;
-                    if (dbVerion != gasVersion) return true;
+                    if (dbVersion < FinishDevelopVer) return false;
+                    if (dbVersion != gasVersion) return true;
 
                     foreach (DataRow row in dataTable.Rows)
                     {
@@ -166,8 +166,8 @@ namespace PELBETOR.Gas
 
                 new List<string>() { "PELBETOR.UpdaterNet.dll", "Newtonsoft.Json.dll"}.ForEach(x =>
                 {
-                    var pat = CommonMethod.CombinePath(PathDirExeRunning, x);
-                    if (!CommonMethod.ExistsFile(pat))
+                    var pathDll = CommonMethod.CombinePath(PathDirExeRunning, x);
+                    if (!CommonMethod.ExistsFile(pathDll))
                     {
                         var drs = dataTable.AsEnumerable().Where(row => CommonMethod.EqualsIgnoreCase(row["name"]?.ToString() ?? "", x));
                         if (drs != null && drs.Any())
@@ -177,7 +177,7 @@ namespace PELBETOR.Gas
                             {
                                 var bytes = CmdOver.App.GetLargeObject(noid);
                                 if (bytes != null)
-                                    CommonMethod.WriteBytesByTemp(bytes, pat);
+                                    CommonMethod.WriteBytesByTemp(bytes, pathDll);
                             }
                         }
                     }
@@ -239,17 +239,17 @@ namespace PELBETOR.Gas
         {
             get{
 
-                var pa8 = "";
+                var json = "";
                 if (CommonMethod.ExistsFile(CommonVar.PathInfoDbPg)) {
-                    pa8 = File.ReadAllText(CommonVar.PathInfoDbPg); 
+                    json = File.ReadAllText(CommonVar.PathInfoDbPg); 
                 }
 
                 InfoDbPg infoDbPg = new InfoDbPg();
-                if (CommonMethod.IsNotEmptyOnGas(pa8))
+                if (CommonMethod.IsNotEmptyOnGas(json))
                 {
                     try
                     {
-                        infoDbPg = CommonMethod.DeserializeJson<InfoDbPg>(pa8);
+                        infoDbPg = CommonMethod.DeserializeJson<InfoDbPg>(json);
                     }
                     catch { }
                 }
@@ -339,8 +339,8 @@ namespace PELBETOR.Gas
                         var md5 = CommonMethod.GetMD5Checksum(x);
                         var fileInfo = new FileInfo(x);
                         var lastWriteTime = fileInfo.LastWriteTime.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
-                        var dictory = CommonMethod.ReplaceIgnoreCase(x.Substring(CommonVar.PathDirExeRunning.Length - 1, x.Length - CommonVar.PathDirExeRunning.Length + 1), nameFile, "");
-                        s.Append($@"   |{nameFile}|{version}|{md5}|{lastWriteTime}|{dictory}");
+                        var directory = CommonMethod.ReplaceIgnoreCase(x.Substring(CommonVar.PathDirExeRunning.Length - 1, x.Length - CommonVar.PathDirExeRunning.Length + 1), nameFile, "");
+                        s.Append($@"   |{nameFile}|{version}|{md5}|{lastWriteTime}|{directory}");
                     });
 
                 }
@@ -399,17 +399,17 @@ namespace PELBETOR.Gas
             }
             else
             {
-                var arryls = new System.Collections.Generic.List<EPgApp>();
+                var lstPgApp = new System.Collections.Generic.List<EPgApp>();
                 try
                 {
-                    var arryKeyValu = JsonConvert.SerializeObject(dtRow);
-                    arryls = JsonConvert.DeserializeObject<System.Collections.Generic.List<EPgApp>>(arryKeyValu);
+                    var jsonTable = JsonConvert.SerializeObject(dtRow);
+                    lstPgApp = JsonConvert.DeserializeObject<System.Collections.Generic.List<EPgApp>>(jsonTable);
                 }
                 catch { }
 
-                if (arryls != null && arryls.Any())
+                if (lstPgApp != null && lstPgApp.Any())
                 {
-                    DsUpdate = arryls.Where(x => x.IsNeededUpdate()).ToList();
+                    DsUpdate = lstPgApp.Where(x => x.IsNeededUpdate()).ToList();
                 }
             }
         }

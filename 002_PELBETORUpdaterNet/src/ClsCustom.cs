@@ -123,19 +123,19 @@ namespace PELBETOR.UpdaterNet
 
             if (fileExtension.Equals(".zip", StringComparison.OrdinalIgnoreCase))
             {
-                var pathZipration = Path.Combine(Path.GetDirectoryName(tempZipFilePath), ClsCustom.NameExeRunning, @"ZipExtractor.exe");
-                if (!Directory.Exists(Path.GetDirectoryName(pathZipration)))
-                    Directory.CreateDirectory(Path.GetDirectoryName(pathZipration) + "\\");
+                var pathZipExtractor = Path.Combine(Path.GetDirectoryName(tempZipFilePath), ClsCustom.NameExeRunning, @"ZipExtractor.exe");
+                if (!Directory.Exists(Path.GetDirectoryName(pathZipExtractor)))
+                    Directory.CreateDirectory(Path.GetDirectoryName(pathZipExtractor) + "\\");
                 try
                 {
-                    File.WriteAllBytes(pathZipration, Properties.Resources.ZipExtractor);
+                    File.WriteAllBytes(pathZipExtractor, Properties.Resources.ZipExtractor);
                 }
                 catch
                 {
-                    pathZipration = Path.Combine(Path.GetDirectoryName(tempZipFilePath), ClsCustom.NameExeRunning, Guid.NewGuid().ToString() + "-ZipExtractor.exe");
-                    if (!Directory.Exists(Path.GetDirectoryName(pathZipration)))
-                        Directory.CreateDirectory(Path.GetDirectoryName(pathZipration) + "\\");
-                    File.WriteAllBytes(pathZipration, Properties.Resources.ZipExtractor);
+                    pathZipExtractor = Path.Combine(Path.GetDirectoryName(tempZipFilePath), ClsCustom.NameExeRunning, Guid.NewGuid().ToString() + "-ZipExtractor.exe");
+                    if (!Directory.Exists(Path.GetDirectoryName(pathZipExtractor)))
+                        Directory.CreateDirectory(Path.GetDirectoryName(pathZipExtractor) + "\\");
+                    File.WriteAllBytes(pathZipExtractor, Properties.Resources.ZipExtractor);
                 }
 
                 StringBuilder argument = new StringBuilder("\"" + tempZipFilePath + "\" \"" + PathExeRuning + "\"");
@@ -153,7 +153,7 @@ namespace PELBETOR.UpdaterNet
 
                 info = new ProcessStartInfo
                 {
-                    FileName = pathZipration,
+                    FileName = pathZipExtractor,
                     UseShellExecute = true,
                     Arguments = argument.ToString()
                 };
@@ -214,28 +214,28 @@ namespace PELBETOR.UpdaterNet
                 {
                     try
                     {
-                        var nameExe0 = "PELBETOR.Logger.exe";
-                        var pathExe0 = Path.Combine(PathDirExeRunning, nameExe0);
-                        var pathExe0Xml = pathExe0 + ".xml";
-                        var pathExe1Xml = PathExeRuning + ".xml";
-                        if (System.IO.File.Exists(pathExe0) && System.IO.File.Exists(pathExe1Xml))
+                        var nameLogger = "PELBETOR.Logger.exe";
+                        var pathLogger = Path.Combine(PathDirExeRunning, nameLogger);
+                        var pathLoggerXml = pathLogger + ".xml";
+                        var pathExeXml = PathExeRuning + ".xml";
+                        if (System.IO.File.Exists(pathLogger) && System.IO.File.Exists(pathExeXml))
                         {
-                            if (System.IO.File.Exists(pathExe0Xml))
+                            if (System.IO.File.Exists(pathLoggerXml))
                             {
                                 try
                                 {
-                                    System.IO.File.Delete(pathExe0Xml);
+                                    System.IO.File.Delete(pathLoggerXml);
                                 }
                                 catch { }
                             }
                             try
                             {
-                                System.IO.File.Copy(pathExe1Xml, pathExe0Xml, true);
+                                System.IO.File.Copy(pathExeXml, pathLoggerXml, true);
                             }
                             catch { }
                             
-                            if(System.IO.File.Exists(pathExe0Xml))
-                                RunExeHiddenDirectFile(pathExe0, "");
+                            if(System.IO.File.Exists(pathLoggerXml))
+                                RunExeHiddenDirectFile(pathLogger, "");
                         }
                     }
                     catch { }
@@ -248,24 +248,24 @@ namespace PELBETOR.UpdaterNet
         {
             AutoUpdater.RunUpdateAsAdmin = false;
             string result = "";
-            using (WebClient Client = new WebClient())
+            using (WebClient client = new WebClient())
             {
-                Client.Encoding = Encoding.UTF8;
+                client.Encoding = Encoding.UTF8;
                 #region
-                result = Client.DownloadString(CreateUrlCheck(_mabvbh));
+                result = client.DownloadString(CreateUrlCheck(_mabvbh));
                 #endregion
             }
             if ((result ?? "") != "")
             {
                 try
                 {
-                    dynamic data_ = JsonConvert.DeserializeObject(result);
-                    dynamic DownloadFile_ = data_.url;
-                    if ((DownloadFile_ + "") != "")
+                    dynamic data = JsonConvert.DeserializeObject(result);
+                    dynamic downloadUrl = data.url;
+                    if ((downloadUrl + "") != "")
                     {
-                        DownloadUpdateDialogActiveUser downloadMT = new DownloadUpdateDialogActiveUser();
-                        downloadMT._downloadURL = DownloadFile_;
-                        Application.Run(downloadMT);
+                        DownloadUpdateDialogActiveUser downloadDialog = new DownloadUpdateDialogActiveUser();
+                        downloadDialog._downloadURL = downloadUrl;
+                        Application.Run(downloadDialog);
                         try
                         {
                             Environment.Exit(0);
@@ -286,7 +286,6 @@ namespace PELBETOR.UpdaterNet
         #region Helper
         private static string CreateUrlCheck(string _mabvbh)
         {
-            Process thisProc = Process.GetCurrentProcess();
             string result = "";
             result += "version=" + FileVersionInfo.GetVersionInfo(PathExeRuning).FileVersion;
             result += "&mabvbh=" + _mabvbh;
@@ -498,14 +497,14 @@ namespace PELBETOR.UpdaterNet
                             Directory.CreateDirectory(DirTempDownloaded + "\\");
                         }
                     }
-                    string tepDownload = pathDownload + ".gasdownloadding";
-                    try { File.Delete(tepDownload); } catch { }
-                    client.DownloadFile(urlResult, tepDownload);
-                    if (File.Exists(tepDownload))
+                    string pathTempDownload = pathDownload + ".gasdownloadding";
+                    try { File.Delete(pathTempDownload); } catch { }
+                    client.DownloadFile(urlResult, pathTempDownload);
+                    if (File.Exists(pathTempDownload))
                     {
                         if (File.Exists(pathDownload)) File.Delete(pathDownload);
-                        File.Copy(tepDownload, pathDownload, true);
-                        try { File.Delete(tepDownload); } catch { }
+                        File.Copy(pathTempDownload, pathDownload, true);
+                        try { File.Delete(pathTempDownload); } catch { }
                     }
                     if (!File.Exists(pathDownload)) return "";
                     if (IsGZipFile(pathDownload))
