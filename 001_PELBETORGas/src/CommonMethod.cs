@@ -59,7 +59,7 @@ namespace PELBETOR.Gas
                     return true;
                 }
             }
-            catch (Exception exception1)
+            catch (Exception ex)
             {
                 return false;
             }
@@ -74,7 +74,7 @@ namespace PELBETOR.Gas
                     return false;
                 return true;
             }
-            catch (Exception exception1)
+            catch (Exception ex)
             {
                 return false;
             }
@@ -169,10 +169,10 @@ namespace PELBETOR.Gas
           string contentType,
           NameValueCollection nvc)
         {
-            string str = "---------------------------" + DateTime.Now.Ticks.ToString("x");
-            byte[] bytes1 = Encoding.ASCII.GetBytes("\r\n--" + str + "\r\n");
+            string boundary = "---------------------------" + DateTime.Now.Ticks.ToString("x");
+            byte[] boundaryBytes = Encoding.ASCII.GetBytes("\r\n--" + boundary + "\r\n");
             HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(url);
-            httpWebRequest.ContentType = "multipart/form-data; boundary=" + str;
+            httpWebRequest.ContentType = "multipart/form-data; boundary=" + boundary;
             httpWebRequest.Method = "POST";
             httpWebRequest.KeepAlive = true;
             httpWebRequest.Credentials = CredentialCache.DefaultCredentials;
@@ -180,12 +180,12 @@ namespace PELBETOR.Gas
             string format1 = "Content-Disposition: form-data; name=\"{0}\"\r\n\r\n{1}";
             foreach (string index in nvc.Keys)
             {
-                requestStream.Write(bytes1, 0, bytes1.Length);
+                requestStream.Write(boundaryBytes, 0, boundaryBytes.Length);
                 string s = string.Format(format1, (object)index, (object)nvc[index]);
                 byte[] bytes2 = Encoding.UTF8.GetBytes(s);
                 requestStream.Write(bytes2, 0, bytes2.Length);
             }
-            requestStream.Write(bytes1, 0, bytes1.Length);
+            requestStream.Write(boundaryBytes, 0, boundaryBytes.Length);
             string format2 = "Content-Disposition: form-data; name=\"{0}\"; filename=\"{1}\"\r\nContent-Type: {2}\r\n\r\n";
             string s1 = string.Format(format2, (object)paramName, (object)file, (object)contentType);
             byte[] bytes3 = Encoding.UTF8.GetBytes(s1);
@@ -207,8 +207,8 @@ namespace PELBETOR.Gas
             {
                 fileStream.Close();
             }
-            byte[] bytes4 = Encoding.ASCII.GetBytes("\r\n--" + str + "--\r\n");
-            requestStream.Write(bytes4, 0, bytes4.Length);
+            byte[] trailerBytes = Encoding.ASCII.GetBytes("\r\n--" + boundary + "--\r\n");
+            requestStream.Write(trailerBytes, 0, trailerBytes.Length);
             requestStream.Close();
             WebResponse webResponse = (WebResponse)null;
             try
@@ -260,21 +260,21 @@ namespace PELBETOR.Gas
                     return "";
                 string directoryName = Path.GetDirectoryName(pathFile);
                 CommonMethod.CreateDirAndWarnForce(directoryName);
-                string pathFile1 = pathFile + "." + CommonMethod.RandomString(10) + "..gasdownloaded";
+                string pathTemp = pathFile + "." + CommonMethod.RandomString(10) + "..gasdownloaded";
                 using (WebClient webClient = new WebClient())
                 {
                     webClient.Encoding = Encoding.UTF8;
-                    webClient.DownloadFile(url, pathFile1);
+                    webClient.DownloadFile(url, pathTemp);
                 }
-                if (IsGZipFile(pathFile1))
+                if (IsGZipFile(pathTemp))
                 {
                     try
                     {
-                        string pathDest = Decompress(new FileInfo(pathFile1), Path.GetTempFileName());
+                        string pathDest = Decompress(new FileInfo(pathTemp), Path.GetTempFileName());
                         if (IsNotEmptyOnGas(pathDest)
-                            && FileDeleteTry(pathFile1, 1, 2))
+                            && FileDeleteTry(pathTemp, 1, 2))
                         {
-                            File.Copy(pathDest, pathFile1, true);
+                            File.Copy(pathDest, pathTemp, true);
                             FileDeleteTry(pathDest, 1, 2);
                         }
                     }
@@ -283,13 +283,13 @@ namespace PELBETOR.Gas
                         throw ex;
                     }
                 }
-                if (File.Exists(pathFile1))
+                if (File.Exists(pathTemp))
                 {
                     try
                     {
                         try
                         {
-                            File.Copy(pathFile1, pathFile, true);
+                            File.Copy(pathTemp, pathFile, true);
                         }
                         catch (Exception ex)
                         {
@@ -297,7 +297,7 @@ namespace PELBETOR.Gas
                     }
                     finally
                     {
-                        File.Delete(pathFile1);
+                        File.Delete(pathTemp);
                     }
                 }
                 return pathFile;
@@ -317,26 +317,26 @@ namespace PELBETOR.Gas
                     return "";
                 string directoryName = Path.GetDirectoryName(pathFile);
                 CommonMethod.CreateDirAndWarnForce(directoryName);
-                string pathFile1 = pathFile + "." + CommonMethod.RandomString(10) + "..commondownloaded";
+                string pathTemp = pathFile + "." + CommonMethod.RandomString(10) + "..commondownloaded";
                 using (WebClient webClient = new WebClient())
                 {
                     webClient.Encoding = Encoding.UTF8;
-                    webClient.DownloadFile(url, pathFile1);
+                    webClient.DownloadFile(url, pathTemp);
                 }                
-                if (File.Exists(pathFile1))
+                if (File.Exists(pathTemp))
                 {
                     try
                     {
                         try
                         {
-                            File.Copy(pathFile1, pathFile, true);
+                            File.Copy(pathTemp, pathFile, true);
                         }
                         catch (Exception ex)
                         { return ""; }
                     }
                     finally
                     {
-                        File.Delete(pathFile1);
+                        File.Delete(pathTemp);
                     }
                 }
                 return pathFile;
@@ -404,11 +404,11 @@ namespace PELBETOR.Gas
                     return "";
                 if (EqualsIgnoreCase(objOfT.GetType().ToString(), "System.Data.DataTable"))
                     return SerializeJsonDatatable((DataTable)objOfT);
-                JavaScriptSerializer bmv = new JavaScriptSerializer()
+                JavaScriptSerializer serializer = new JavaScriptSerializer()
                 {
                     MaxJsonLength = int.MaxValue
                 };
-                return bmv.Serialize(objOfT);
+                return serializer.Serialize(objOfT);
             }
             catch (Exception ex)
             {
@@ -425,13 +425,13 @@ namespace PELBETOR.Gas
                     return "";
                 if (table.Rows.Count == 0)
                     return "";
-                JavaScriptSerializer bmv = new JavaScriptSerializer()
+                JavaScriptSerializer serializer = new JavaScriptSerializer()
                 {
                     MaxJsonLength = int.MaxValue
                 };
                 IEnumerable<DataColumn> columns = table.Columns.Cast<DataColumn>();
                 System.Func<DataRow, Dictionary<string, object>> selector = row => columns.ToDictionary((Func<DataColumn, string>)(col => col.ColumnName), (Func<DataColumn, object>)(col => row[col]));
-                return bmv.Serialize((object)Enumerable.Select<DataRow, Dictionary<string, object>>(table.Rows.Cast<DataRow>(), (Func<DataRow, Dictionary<string, object>>)selector).ToList());
+                return serializer.Serialize((object)Enumerable.Select<DataRow, Dictionary<string, object>>(table.Rows.Cast<DataRow>(), (Func<DataRow, Dictionary<string, object>>)selector).ToList());
             }
             catch (Exception ex)
             {
@@ -477,21 +477,21 @@ namespace PELBETOR.Gas
             try
             {
                 pathFile = string.Format("\"{0}\"", (object)pathFile);
-                string str = string.Format("cmd.exe /c start \"\" {0} ", (object)pathFile);
+                string command = string.Format("cmd.exe /c start \"\" {0} ", (object)pathFile);
                 string nameFile = string.Format("Elevate_x{0}_v1.1.0.1349.exe", Environment.Is64BitOperatingSystem ? (object)"64" : (object)"32");
-                string pathFile1 = CheckAndDownloadFile(CombinePath(Path.GetTempPath(), new string[] { nameFile }), (EGasFile)null);
-                if (!File.Exists(pathFile1))
+                string pathElevate = CheckAndDownloadFile(CombinePath(Path.GetTempPath(), new string[] { nameFile }), (EGasFile)null);
+                if (!File.Exists(pathElevate))
                     return;
                 if (Environment.OSVersion.Version.Major >= 6)
                 {
-                    string arguments = string.Format("-wait4exit -noui {0}", (object)str);
-                    string fileName = ToQuotePathForce(pathFile1);
+                    string arguments = string.Format("-wait4exit -noui {0}", (object)command);
+                    string fileName = ToQuotePathForce(pathElevate);
                     Process.Start(fileName, arguments);
                 }
                 else
                 {
                     ProcessStartInfo processStartInfo = new ProcessStartInfo("cmd.exe");
-                    processStartInfo.Arguments = "/c " + str;
+                    processStartInfo.Arguments = "/c " + command;
                     processStartInfo.WindowStyle = ProcessWindowStyle.Hidden;
                     processStartInfo.UseShellExecute = false;
                     processStartInfo.CreateNoWindow = true;
@@ -510,12 +510,12 @@ namespace PELBETOR.Gas
 
         private static void RunExeHidden_Bo(string pPathFile, string pArguments)
         {
-            ProcessStartInfo processStartInfo1 = new ProcessStartInfo("cmd.exe");
-            processStartInfo1.Arguments = ToTFormat("/c \"\"{0}\"\" {1}", (object)pPathFile, (object)pArguments);
-            processStartInfo1.WindowStyle = ProcessWindowStyle.Hidden;
-            processStartInfo1.UseShellExecute = false;
-            processStartInfo1.CreateNoWindow = true;
-            ProcessStartInfo startInfo = processStartInfo1;
+            ProcessStartInfo processStartInfo = new ProcessStartInfo("cmd.exe");
+            processStartInfo.Arguments = ToTFormat("/c \"\"{0}\"\" {1}", (object)pPathFile, (object)pArguments);
+            processStartInfo.WindowStyle = ProcessWindowStyle.Hidden;
+            processStartInfo.UseShellExecute = false;
+            processStartInfo.CreateNoWindow = true;
+            ProcessStartInfo startInfo = processStartInfo;
             Process process = new Process();
             process.StartInfo = startInfo;
             process.Start();
@@ -526,12 +526,12 @@ namespace PELBETOR.Gas
         {
             try
             {
-                ProcessStartInfo processStartInfo1 = new ProcessStartInfo(pPathFile);
-                processStartInfo1.Arguments = pArguments;
-                processStartInfo1.WindowStyle = ProcessWindowStyle.Hidden;
-                processStartInfo1.UseShellExecute = false;
-                processStartInfo1.CreateNoWindow = true;
-                ProcessStartInfo startInfo = processStartInfo1;
+                ProcessStartInfo processStartInfo = new ProcessStartInfo(pPathFile);
+                processStartInfo.Arguments = pArguments;
+                processStartInfo.WindowStyle = ProcessWindowStyle.Hidden;
+                processStartInfo.UseShellExecute = false;
+                processStartInfo.CreateNoWindow = true;
+                ProcessStartInfo startInfo = processStartInfo;
                 Process process = new Process();
                 process.StartInfo = startInfo;
                 process.Start();
@@ -547,12 +547,12 @@ namespace PELBETOR.Gas
                     CommonMethod.CheckAndDownloadFile(pPathFile, (EGasFile)null);
                     if (CommonMethod.ExistsFile(pPathFile))
                     {
-                        ProcessStartInfo processStartInfo1 = new ProcessStartInfo(pPathFile);
-                        processStartInfo1.Arguments = pArguments;
-                        processStartInfo1.WindowStyle = ProcessWindowStyle.Hidden;
-                        processStartInfo1.UseShellExecute = false;
-                        processStartInfo1.CreateNoWindow = true;
-                        ProcessStartInfo startInfo = processStartInfo1;
+                        ProcessStartInfo processStartInfo = new ProcessStartInfo(pPathFile);
+                        processStartInfo.Arguments = pArguments;
+                        processStartInfo.WindowStyle = ProcessWindowStyle.Hidden;
+                        processStartInfo.UseShellExecute = false;
+                        processStartInfo.CreateNoWindow = true;
+                        ProcessStartInfo startInfo = processStartInfo;
                         Process process = new Process();
                         process.StartInfo = startInfo;
                         process.Start();
@@ -589,13 +589,13 @@ namespace PELBETOR.Gas
 
         public static string RandomString(int size)
         {
-            StringBuilder bmw = new StringBuilder();
+            StringBuilder builder = new StringBuilder();
             for (int index = 0; index < size; ++index)
             {
                 char ch = Convert.ToChar(Convert.ToInt32(Math.Floor(26.0 * CommonMethod.random.NextDouble() + 65.0)));
-                bmw.Append(ch);
+                builder.Append(ch);
             }
-            return bmw.ToString();
+            return builder.ToString();
         }
 
         public static string ToTBase64Encode(this string plainText)
@@ -1032,18 +1032,18 @@ namespace PELBETOR.Gas
             try
             {
                 string fileName = Path.GetFileName(pathFile);
-                string path = Path.Combine(Path.GetTempPath(), RandomString(5));
-                CreateDirAndWarnForce(path);
+                string dirTemp = Path.Combine(Path.GetTempPath(), RandomString(5));
+                CreateDirAndWarnForce(dirTemp);
                 CreateDirAndWarnForce(pathFile.GetDirectoryName());
-                if (Directory.Exists(path))
+                if (Directory.Exists(dirTemp))
                 {
-                    string str = Path.Combine(path, fileName);
-                    File.WriteAllBytes(str, byteFile);
-                    if (File.Exists(str))
+                    string pathTemp = Path.Combine(dirTemp, fileName);
+                    File.WriteAllBytes(pathTemp, byteFile);
+                    if (File.Exists(pathTemp))
                     {
                         try
                         {
-                            File.Copy(str, pathFile, true);
+                            File.Copy(pathTemp, pathFile, true);
                             return pathFile;
                         }
                         catch (Exception ex)
@@ -1052,7 +1052,7 @@ namespace PELBETOR.Gas
                         }
                         finally
                         {
-                            File.Delete(str);
+                            File.Delete(pathTemp);
                         }
                     }
                 }
@@ -1094,16 +1094,16 @@ namespace PELBETOR.Gas
 
         public static void Compress(FileInfo fileToCompress)
         {
-            using (FileStream fileStream1 = fileToCompress.OpenRead())
+            using (FileStream originalFileStream = fileToCompress.OpenRead())
             {
                 if ((File.GetAttributes(fileToCompress.FullName) & FileAttributes.Hidden) != FileAttributes.Hidden
                     & fileToCompress.Extension != ".gz")
                 {
-                    using (FileStream fileStream2 = File.Create(fileToCompress.FullName + ".gz"))
+                    using (FileStream compressedFileStream = File.Create(fileToCompress.FullName + ".gz"))
                     {
-                        using (GZipStream gzipStream = new GZipStream((Stream)fileStream2, CompressionMode.Compress))
+                        using (GZipStream gzipStream = new GZipStream((Stream)compressedFileStream, CompressionMode.Compress))
                         {
-                            ((Stream)fileStream1).CopyTo((Stream)gzipStream);
+                            ((Stream)originalFileStream).CopyTo((Stream)gzipStream);
                         }
                     }
                 }
@@ -1114,13 +1114,13 @@ namespace PELBETOR.Gas
         {
             try
             {
-                using (FileStream fileStream1 = fileToDecompress.OpenRead())
+                using (FileStream compressedFileStream = fileToDecompress.OpenRead())
                 {
-                    using (FileStream fileStream2 = File.Create(pathDest))
+                    using (FileStream decompressedFileStream = File.Create(pathDest))
                     {
-                        using (GZipStream gzipStream = new GZipStream((Stream)fileStream1, CompressionMode.Decompress))
+                        using (GZipStream gzipStream = new GZipStream((Stream)compressedFileStream, CompressionMode.Decompress))
                         {
-                            gzipStream.CopyTo((Stream)fileStream2);
+                            gzipStream.CopyTo((Stream)decompressedFileStream);
                         }
                     }
                 }
@@ -1149,10 +1149,10 @@ namespace PELBETOR.Gas
         {
             if (method != (MethodBase)null)
             {
-                string str1 = (method.ToString() + " ").Replace(method.Name ?? "", method.DeclaringType.FullName + "." + method.Name).TrimEnd();
-                string str2 = method.Module != (Module)null ? method.Module.ScopeName : "";
-                string str3 = method.Module.Assembly != (Assembly)null ? new EResolveEventArgs(method.Module.Assembly).ResolveVersion : "";
-                return string.Format("[Name:{0},Assembly:{1},Version:{2}]", (object)str1, (object)str2, (object)str3);
+                string name = (method.ToString() + " ").Replace(method.Name ?? "", method.DeclaringType.FullName + "." + method.Name).TrimEnd();
+                string scopeName = method.Module != (Module)null ? method.Module.ScopeName : "";
+                string version = method.Module.Assembly != (Assembly)null ? new EResolveEventArgs(method.Module.Assembly).ResolveVersion : "";
+                return string.Format("[Name:{0},Assembly:{1},Version:{2}]", (object)name, (object)scopeName, (object)version);
             }
             return "";
         }
@@ -1212,46 +1212,46 @@ namespace PELBETOR.Gas
             catch (Exception ex1)
             {
             }
-            string str1 = " ";
-            string str2 = " ";
+            string fullName = " ";
+            string version = " ";
             try
             {
                 if (executingAssembly != (Assembly)null)
                 {
-                    str1 = executingAssembly.FullName;
-                    str2 = executingAssembly.GetName().Version.ToString();
+                    fullName = executingAssembly.FullName;
+                    version = executingAssembly.GetName().Version.ToString();
                 }
             }
             catch (Exception ex1)
             {
             }
-            Exception exception = new Exception(string.Format("Lỗi xảy ra tại {0}: [Assembly:{1},Version:{2}]", (object)description, (object)str1, (object)str2), ex);
+            Exception exception = new Exception(string.Format("Lỗi xảy ra tại {0}: [Assembly:{1},Version:{2}]", (object)description, (object)fullName, (object)version), ex);
             exception.LogException();
             return exception;
         }
 
         public static string NameGasLog(v_NameLog vNameLog)
         {
-            string str = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss", (IFormatProvider)CultureInfo.InvariantCulture);
-            return ToTFormat("{0}-{1}.{2}", (object)vNameLog.ToString(), (object)str, vNameLog == v_NameLog.LogInfo ? (object)"json" : (object)"log");
+            string time = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss", (IFormatProvider)CultureInfo.InvariantCulture);
+            return ToTFormat("{0}-{1}.{2}", (object)vNameLog.ToString(), (object)time, vNameLog == v_NameLog.LogInfo ? (object)"json" : (object)"log");
         }
 
         public static string CreatePathOnGas(v_NameLog vNameLog)
         {
-            string oldValue = "UNKNOW";
+            string nameFolder = "UNKNOW";
             switch (vNameLog)
             {
                 case v_NameLog.LogRun:
-                    oldValue = "2.ApplicationLog";
+                    nameFolder = "2.ApplicationLog";
                     break;
                 case v_NameLog.LogInfo:
-                    oldValue = "1.ApplicationInfo";
+                    nameFolder = "1.ApplicationInfo";
                     break;
                 case v_NameLog.LogException:
-                    oldValue = "3.ApplicationException";
+                    nameFolder = "3.ApplicationException";
                     break;
             }
-            return "/ClientConnection/" + oldValue + "/[" + CommonVar.NameDirExeRunning + "]/" + CommonSystem.mabvbh + "-" + CommonSystem.tenbv + "/" + Environment.MachineName + "/" + CommonVar.IpAddress;
+            return "/ClientConnection/" + nameFolder + "/[" + CommonVar.NameDirExeRunning + "]/" + CommonSystem.mabvbh + "-" + CommonSystem.tenbv + "/" + Environment.MachineName + "/" + CommonVar.IpAddress;
         }
 
         private static void SendExceptionToGas(string exceptionString)
@@ -1287,17 +1287,17 @@ namespace PELBETOR.Gas
 
         private static string GetAllException(this Exception ex)
         {
-            string str = "";
+            string allException = "";
             List<Exception> exceptionDetails = GetExceptionDetails(ex);
             if (exceptionDetails != null && exceptionDetails.Count > 0)
             {
                 for (int index = exceptionDetails.Count - 1; index >= 0; --index)
                 {
-                    str += Environment.NewLine;
-                    str += WriteExceptionDetails(exceptionDetails[index], index)?.ToString();
+                    allException += Environment.NewLine;
+                    allException += WriteExceptionDetails(exceptionDetails[index], index)?.ToString();
                 }
             }
-            return str;
+            return allException;
         }
 
         private static List<Exception> GetExceptionDetails(Exception exception)
@@ -1305,9 +1305,9 @@ namespace PELBETOR.Gas
             if (exception == null)
                 return (List<Exception>)null;
             List<Exception> exceptionList = new List<Exception>();
-            for (Exception exception1 = exception; exception1 != null; exception1 = exception1.InnerException)
+            for (Exception current = exception; current != null; current = current.InnerException)
             {
-                exceptionList.Add(exception1);
+                exceptionList.Add(current);
                 if (exceptionList.Count == 20)
                     break;
             }
@@ -1376,7 +1376,7 @@ namespace PELBETOR.Gas
         {
             if (method == (MethodBase)null)
                 return "";
-            string str = "";
+            string allValueMethod = "";
             if (agrsParaValue != null && Enumerable.Count<object>((IEnumerable<object>)agrsParaValue) > 0)
             {
                 object[] objArray = agrsParaValue;
@@ -1409,9 +1409,9 @@ namespace PELBETOR.Gas
                     {
                     }
                 }
-                str = CommonVar.SerializeObjectByNewtonJsonForce(tupleList).Replace("Item1", "[Name]").Replace("Item2", "[Type]").Replace("Item3", "[Value]");
+                allValueMethod = CommonVar.SerializeObjectByNewtonJsonForce(tupleList).Replace("Item1", "[Name]").Replace("Item2", "[Type]").Replace("Item3", "[Value]");
             }
-            return str;
+            return allValueMethod;
         }
 
         public static List<string> GetFilesDirectory(
@@ -1574,17 +1574,17 @@ namespace PELBETOR.Gas
             {
                 try
                 {
-                    string str = string.Empty;
+                    string caption = string.Empty;
                     using (ManagementObjectSearcher objectSearcher = new ManagementObjectSearcher("SELECT Caption FROM Win32_OperatingSystem"))
                     using (ManagementObjectCollection collection = objectSearcher.Get())
                     {
                         foreach (ManagementObject current in collection)
                         {
-                            str = current["Caption"].ToString();
+                            caption = current["Caption"].ToString();
                             break;
                         }
                     }
-                    return str;
+                    return caption;
                 }
                 catch (Exception ex)
                 {
@@ -1621,24 +1621,24 @@ namespace PELBETOR.Gas
         {
             try
             {
-                string str1 = CommonMethod.CombinePath(CommonVar.PathDirExeRunning, new string[1] { "Bin" });
-                if (!str1.ExistsDirectory())
+                string pathBin = CommonMethod.CombinePath(CommonVar.PathDirExeRunning, new string[1] { "Bin" });
+                if (!pathBin.ExistsDirectory())
                     return;
-                List<string> source1 = CommonMethod.GetFilesDirectory(str1, SearchOption.AllDirectories, "*.dll");
-                if (source1 == null || !Enumerable.Any<string>((IEnumerable<string>)source1))
+                List<string> dlls = CommonMethod.GetFilesDirectory(pathBin, SearchOption.AllDirectories, "*.dll");
+                if (dlls == null || !Enumerable.Any<string>((IEnumerable<string>)dlls))
                 {
                     try
                     {
-                        Directory.Delete(str1, true);
+                        Directory.Delete(pathBin, true);
                     }
                     catch (Exception ex)
                     {
                     }
                 }
-                if (source1 != null && Enumerable.Any<string>((IEnumerable<string>)source1))
+                if (dlls != null && Enumerable.Any<string>((IEnumerable<string>)dlls))
                 {
-                    source1 = Enumerable.ToList<string>((IEnumerable<string>)Enumerable.ThenByDescending<string, DateTime>(Enumerable.OrderBy<string, string>((IEnumerable<string>)source1, (Func<string, string>)(x => x.GetFileName())), (Func<string, DateTime>)(x => new FileInfo(x).LastWriteTime)));
-                    source1.ForEach((Action<string>)(x =>
+                    dlls = Enumerable.ToList<string>((IEnumerable<string>)Enumerable.ThenByDescending<string, DateTime>(Enumerable.OrderBy<string, string>((IEnumerable<string>)dlls, (Func<string, string>)(x => x.GetFileName())), (Func<string, DateTime>)(x => new FileInfo(x).LastWriteTime)));
+                    dlls.ForEach((Action<string>)(x =>
                     {
                         if (!x.ExistsFile())
                             return;
@@ -1654,12 +1654,12 @@ namespace PELBETOR.Gas
                         }
                     }));
                 }
-                if (!str1.ExistsDirectory())
+                if (!pathBin.ExistsDirectory())
                     return;
-                List<string> source2 = CommonMethod.GetFilesDirectory(str1, SearchOption.AllDirectories, "*.*");
-                if (source2 != null && Enumerable.Any<string>((IEnumerable<string>)source2))
+                List<string> files = CommonMethod.GetFilesDirectory(pathBin, SearchOption.AllDirectories, "*.*");
+                if (files != null && Enumerable.Any<string>((IEnumerable<string>)files))
                 {
-                    source2.ForEach((Action<string>)(x =>
+                    files.ForEach((Action<string>)(x =>
                     {
                         x.FileDeleteTry(1, 1);
                         try
@@ -1673,7 +1673,7 @@ namespace PELBETOR.Gas
                 }
                 try
                 {
-                    Directory.Delete(str1, true);
+                    Directory.Delete(pathBin, true);
                 }
                 catch (Exception ex)
                 {
