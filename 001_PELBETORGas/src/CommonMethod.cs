@@ -70,7 +70,7 @@ namespace PELBETOR.Gas
             try
             {
                 Uri uri = null;
-                if (!Uri.TryCreate(urlString, UriKind.Absolute, out uri) || (object)null == uri)
+                if (!Uri.TryCreate(urlString, UriKind.Absolute, out uri) || null == uri)
                     return false;
                 return true;
             }
@@ -90,7 +90,7 @@ namespace PELBETOR.Gas
                 {
                     using (FileStream fileStream = File.OpenRead(pathFile))
                     {
-                        return BitConverter.ToString(md5.ComputeHash((Stream)fileStream)).Replace("-", string.Empty);
+                        return BitConverter.ToString(md5.ComputeHash(fileStream)).Replace("-", string.Empty);
                     }
                 }
             }
@@ -181,13 +181,13 @@ namespace PELBETOR.Gas
             foreach (string index in nvc.Keys)
             {
                 requestStream.Write(boundaryBytes, 0, boundaryBytes.Length);
-                string s = string.Format(format1, (object)index, (object)nvc[index]);
+                string s = string.Format(format1, index, nvc[index]);
                 byte[] bytes2 = Encoding.UTF8.GetBytes(s);
                 requestStream.Write(bytes2, 0, bytes2.Length);
             }
             requestStream.Write(boundaryBytes, 0, boundaryBytes.Length);
             string format2 = "Content-Disposition: form-data; name=\"{0}\"; filename=\"{1}\"\r\nContent-Type: {2}\r\n\r\n";
-            string s1 = string.Format(format2, (object)paramName, (object)file, (object)contentType);
+            string s1 = string.Format(format2, paramName, file, contentType);
             byte[] bytes3 = Encoding.UTF8.GetBytes(s1);
             requestStream.Write(bytes3, 0, bytes3.Length);
             FileStream fileStream = new FileStream(file, FileMode.Open, FileAccess.Read);
@@ -210,26 +210,26 @@ namespace PELBETOR.Gas
             byte[] trailerBytes = Encoding.ASCII.GetBytes("\r\n--" + boundary + "--\r\n");
             requestStream.Write(trailerBytes, 0, trailerBytes.Length);
             requestStream.Close();
-            WebResponse webResponse = (WebResponse)null;
+            WebResponse webResponse = null;
             try
             {
                 webResponse = httpWebRequest.GetResponse();
                 Stream responseStream = webResponse.GetResponseStream();
                 StreamReader streamReader = new StreamReader(responseStream);
-                Console.WriteLine(string.Format("File uploaded, server response is: {0}", (object)streamReader.ReadToEnd()));
+                Console.WriteLine(string.Format("File uploaded, server response is: {0}", streamReader.ReadToEnd()));
                 webResponse.Close();
             }
             catch (Exception ex)
             {
-                Console.WriteLine(string.Format("Error uploading file: {0}", (object)ex.ToString()));
+                Console.WriteLine(string.Format("Error uploading file: {0}", ex.ToString()));
                 if (webResponse == null)
                     return;
                 webResponse.Close();
-                webResponse = (WebResponse)null;
+                webResponse = null;
             }
             finally
             {
-                httpWebRequest = (HttpWebRequest)null;
+                httpWebRequest = null;
             }
         }
 
@@ -378,7 +378,7 @@ namespace PELBETOR.Gas
             }
             catch (Exception ex)
             {
-                throw LogException(ex, new StackFrame().GetMethod(), gasFile, (object)pathFile);
+                throw LogException(ex, new StackFrame().GetMethod(), gasFile, pathFile);
             }
         }
 
@@ -431,7 +431,7 @@ namespace PELBETOR.Gas
                 };
                 IEnumerable<DataColumn> columns = table.Columns.Cast<DataColumn>();
                 System.Func<DataRow, Dictionary<string, object>> selector = row => columns.ToDictionary((Func<DataColumn, string>)(col => col.ColumnName), (Func<DataColumn, object>)(col => row[col]));
-                return serializer.Serialize((object)Enumerable.Select<DataRow, Dictionary<string, object>>(table.Rows.Cast<DataRow>(), (Func<DataRow, Dictionary<string, object>>)selector).ToList());
+                return serializer.Serialize(table.Rows.Cast<DataRow>().Select(selector).ToList());
             }
             catch (Exception ex)
             {
@@ -443,7 +443,7 @@ namespace PELBETOR.Gas
 
         public static void WriteLine(string variable, object value)
         {
-            Console.WriteLine(string.Format("[{0}][{1}:{2}]", (object)DateTime.Now.ToString("yyyyMMdd HH:mm:ss", (IFormatProvider)CultureInfo.InvariantCulture), (object)variable, (object)(value == null ? "null" : value.ToString())));
+            Console.WriteLine(string.Format("[{0}][{1}:{2}]", DateTime.Now.ToString("yyyyMMdd HH:mm:ss", CultureInfo.InvariantCulture), variable, value == null ? "null" : value.ToString()));
         }
 
         public static bool CheckQuyenThuMuc(string pathDir)
@@ -476,15 +476,15 @@ namespace PELBETOR.Gas
         {
             try
             {
-                pathFile = string.Format("\"{0}\"", (object)pathFile);
-                string command = string.Format("cmd.exe /c start \"\" {0} ", (object)pathFile);
-                string nameFile = string.Format("Elevate_x{0}_v1.1.0.1349.exe", Environment.Is64BitOperatingSystem ? (object)"64" : (object)"32");
-                string pathElevate = CheckAndDownloadFile(CombinePath(Path.GetTempPath(), new string[] { nameFile }), (EGasFile)null);
+                pathFile = string.Format("\"{0}\"", pathFile);
+                string command = string.Format("cmd.exe /c start \"\" {0} ", pathFile);
+                string nameFile = string.Format("Elevate_x{0}_v1.1.0.1349.exe", Environment.Is64BitOperatingSystem ? "64" : "32");
+                string pathElevate = CheckAndDownloadFile(CombinePath(Path.GetTempPath(), new string[] { nameFile }), null);
                 if (!File.Exists(pathElevate))
                     return;
                 if (Environment.OSVersion.Version.Major >= 6)
                 {
-                    string arguments = string.Format("-wait4exit -noui {0}", (object)command);
+                    string arguments = string.Format("-wait4exit -noui {0}", command);
                     string fileName = ToQuotePathForce(pathElevate);
                     Process.Start(fileName, arguments);
                 }
@@ -511,7 +511,7 @@ namespace PELBETOR.Gas
         private static void RunExeHidden_Bo(string pPathFile, string pArguments)
         {
             ProcessStartInfo processStartInfo = new ProcessStartInfo("cmd.exe");
-            processStartInfo.Arguments = ToTFormat("/c \"\"{0}\"\" {1}", (object)pPathFile, (object)pArguments);
+            processStartInfo.Arguments = ToTFormat("/c \"\"{0}\"\" {1}", pPathFile, pArguments);
             processStartInfo.WindowStyle = ProcessWindowStyle.Hidden;
             processStartInfo.UseShellExecute = false;
             processStartInfo.CreateNoWindow = true;
@@ -544,7 +544,7 @@ namespace PELBETOR.Gas
                 CommonMethod.TryKillProcessByPathFile(pPathFile, 2, 2);
                 try
                 {
-                    CommonMethod.CheckAndDownloadFile(pPathFile, (EGasFile)null);
+                    CommonMethod.CheckAndDownloadFile(pPathFile, null);
                     if (CommonMethod.ExistsFile(pPathFile))
                     {
                         ProcessStartInfo processStartInfo = new ProcessStartInfo(pPathFile);
@@ -631,7 +631,7 @@ namespace PELBETOR.Gas
         {
             try
             {
-                if ((object)text == null || text == string.Empty)
+                if (text == null || text == string.Empty)
                     return "''";
                 string bmw = "'" + text.Replace("'", "''") + "'";
                 return bmw;
@@ -876,7 +876,7 @@ namespace PELBETOR.Gas
             try
             {
                 if (datatable == null)
-                    return (List<T>)null;
+                    return null;
                 if (datatable != null && datatable.Rows.Count.Equals(0))
                     return new List<T>();
                 string jsonOfT = datatable.SerializeJsonDatatable();
@@ -884,7 +884,7 @@ namespace PELBETOR.Gas
             }
             catch (Exception ex)
             {
-                throw CommonMethod.LogException(ex, new StackFrame().GetMethod(), (object)datatable);
+                throw CommonMethod.LogException(ex, new StackFrame().GetMethod(), datatable);
             }
         }
 
@@ -899,7 +899,7 @@ namespace PELBETOR.Gas
             }
             catch (Exception ex)
             {
-                throw CommonMethod.LogException(ex, new StackFrame().GetMethod(), (object)row);
+                throw CommonMethod.LogException(ex, new StackFrame().GetMethod(), row);
             }
         }
 
@@ -909,11 +909,11 @@ namespace PELBETOR.Gas
             {
                 string url = CommonVar.Url;
                 if ((url ?? "") == "")
-                    return (EGasFile)null;
+                    return null;
                 string jsonOfT = CommonMethod.DownloadString(url + "?name=" + nameExe);
                 if ((jsonOfT ?? "") != "")
                 {
-                    EGasFile gasFile = (EGasFile)null;
+                    EGasFile gasFile = null;
                     try
                     {
                         gasFile = CommonMethod.DeserializeJson<EGasFile>(jsonOfT);
@@ -927,7 +927,7 @@ namespace PELBETOR.Gas
             catch (Exception ex)
             {
             }
-            return (EGasFile)null;
+            return null;
         }
 
         public static string CheckAndDownloadFile(string path, EGasFile gasFile)
@@ -973,7 +973,7 @@ namespace PELBETOR.Gas
             }
             catch (Exception ex)
             {
-                throw CommonMethod.LogException(ex, new StackFrame().GetMethod(), (object)path);
+                throw CommonMethod.LogException(ex, new StackFrame().GetMethod(), path);
             }
         }
 
@@ -1001,7 +1001,7 @@ namespace PELBETOR.Gas
                 }
                 if (!flag)
                     return path;
-                return CommonMethod.CheckAndDownloadFile(path, (EGasFile)null);
+                return CommonMethod.CheckAndDownloadFile(path, null);
             }
             catch (Exception ex)
             {
@@ -1101,9 +1101,9 @@ namespace PELBETOR.Gas
                 {
                     using (FileStream compressedFileStream = File.Create(fileToCompress.FullName + ".gz"))
                     {
-                        using (GZipStream gzipStream = new GZipStream((Stream)compressedFileStream, CompressionMode.Compress))
+                        using (GZipStream gzipStream = new GZipStream(compressedFileStream, CompressionMode.Compress))
                         {
-                            ((Stream)originalFileStream).CopyTo((Stream)gzipStream);
+                            originalFileStream.CopyTo(gzipStream);
                         }
                     }
                 }
@@ -1118,9 +1118,9 @@ namespace PELBETOR.Gas
                 {
                     using (FileStream decompressedFileStream = File.Create(pathDest))
                     {
-                        using (GZipStream gzipStream = new GZipStream((Stream)compressedFileStream, CompressionMode.Decompress))
+                        using (GZipStream gzipStream = new GZipStream(compressedFileStream, CompressionMode.Decompress))
                         {
-                            gzipStream.CopyTo((Stream)decompressedFileStream);
+                            gzipStream.CopyTo(decompressedFileStream);
                         }
                     }
                 }
@@ -1135,7 +1135,7 @@ namespace PELBETOR.Gas
 
         public static bool IsGZipHeader(byte[] arr)
         {
-            return arr.Length >= 2 && (int)arr[0] == 31 && (int)arr[1] == 139;
+            return arr.Length >= 2 && arr[0] == 31 && arr[1] == 139;
         }
 
         public static bool IsGZipFile(string pathFile)
@@ -1147,12 +1147,12 @@ namespace PELBETOR.Gas
 
         public static string GetMethodInfo(MethodBase method)
         {
-            if (method != (MethodBase)null)
+            if (method != null)
             {
                 string name = (method.ToString() + " ").Replace(method.Name ?? "", method.DeclaringType.FullName + "." + method.Name).TrimEnd();
-                string scopeName = method.Module != (Module)null ? method.Module.ScopeName : "";
-                string version = method.Module.Assembly != (Assembly)null ? new EResolveEventArgs(method.Module.Assembly).ResolveVersion : "";
-                return string.Format("[Name:{0},Assembly:{1},Version:{2}]", (object)name, (object)scopeName, (object)version);
+                string scopeName = method.Module != null ? method.Module.ScopeName : "";
+                string version = method.Module.Assembly != null ? new EResolveEventArgs(method.Module.Assembly).ResolveVersion : "";
+                return string.Format("[Name:{0},Assembly:{1},Version:{2}]", name, scopeName, version);
             }
             return "";
         }
@@ -1175,7 +1175,7 @@ namespace PELBETOR.Gas
         {
             string methodInfo = CommonMethod.GetMethodInfo(method);
             string allValueMethod = CommonMethod.GetAllValueMethod(method, agrsParaValue);
-            Exception exception = new Exception(string.Format("Lỗi xảy ra tại {0}.\nTham số truyền vào {1}", (object)methodInfo, (object)allValueMethod), ex);
+            Exception exception = new Exception(string.Format("Lỗi xảy ra tại {0}.\nTham số truyền vào {1}", methodInfo, allValueMethod), ex);
             exception.LogException();
             return exception;
         }
@@ -1183,7 +1183,7 @@ namespace PELBETOR.Gas
         public static Exception LogException(this Exception ex, MethodBase method)
         {
             string methodInfo = CommonMethod.GetMethodInfo(method);
-            Exception exception = new Exception(string.Format("Lỗi xảy ra tại {0}.", (object)methodInfo), ex);
+            Exception exception = new Exception(string.Format("Lỗi xảy ra tại {0}.", methodInfo), ex);
             exception.LogException();
             return exception;
         }
@@ -1196,15 +1196,15 @@ namespace PELBETOR.Gas
         {
             string methodInfo = CommonMethod.GetMethodInfo(method);
             string allValueMethod = CommonMethod.GetAllValueMethod(method, agrsParaValue);
-            Exception ex1 = new Exception(string.Format("Lỗi xảy ra tại {0}.\nTham số truyền vào {1}", (object)methodInfo, (object)allValueMethod), ex);
-            Exception exception = new Exception("[{0}]".ToTFormat((object)description), ex1);
+            Exception ex1 = new Exception(string.Format("Lỗi xảy ra tại {0}.\nTham số truyền vào {1}", methodInfo, allValueMethod), ex);
+            Exception exception = new Exception("[{0}]".ToTFormat(description), ex1);
             exception.LogException();
             return exception;
         }
 
         public static Exception LogException(this Exception ex, string description)
         {
-            Assembly executingAssembly = (Assembly)null;
+            Assembly executingAssembly = null;
             try
             {
                 executingAssembly = Assembly.GetExecutingAssembly();
@@ -1216,7 +1216,7 @@ namespace PELBETOR.Gas
             string version = " ";
             try
             {
-                if (executingAssembly != (Assembly)null)
+                if (executingAssembly != null)
                 {
                     fullName = executingAssembly.FullName;
                     version = executingAssembly.GetName().Version.ToString();
@@ -1225,15 +1225,15 @@ namespace PELBETOR.Gas
             catch (Exception ex1)
             {
             }
-            Exception exception = new Exception(string.Format("Lỗi xảy ra tại {0}: [Assembly:{1},Version:{2}]", (object)description, (object)fullName, (object)version), ex);
+            Exception exception = new Exception(string.Format("Lỗi xảy ra tại {0}: [Assembly:{1},Version:{2}]", description, fullName, version), ex);
             exception.LogException();
             return exception;
         }
 
         public static string NameGasLog(v_NameLog vNameLog)
         {
-            string time = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss", (IFormatProvider)CultureInfo.InvariantCulture);
-            return ToTFormat("{0}-{1}.{2}", (object)vNameLog.ToString(), (object)time, vNameLog == v_NameLog.LogInfo ? (object)"json" : (object)"log");
+            string time = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
+            return ToTFormat("{0}-{1}.{2}", vNameLog.ToString(), time, vNameLog == v_NameLog.LogInfo ? "json" : "log");
         }
 
         public static string CreatePathOnGas(v_NameLog vNameLog)
@@ -1281,7 +1281,7 @@ namespace PELBETOR.Gas
                 Roo.Exe.Utils.LogException(ex, "", new StackFrame().GetMethod(), null);
             if (flag)
                 return;
-            string exceptionString = ToTFormat("==={0}===\n", (object)OSInfo) + ex.GetAllException();
+            string exceptionString = ToTFormat("==={0}===\n", OSInfo) + ex.GetAllException();
             CommonMethod.SendExceptionToGas(exceptionString);
         }
 
@@ -1303,7 +1303,7 @@ namespace PELBETOR.Gas
         private static List<Exception> GetExceptionDetails(Exception exception)
         {
             if (exception == null)
-                return (List<Exception>)null;
+                return null;
             List<Exception> exceptionList = new List<Exception>();
             for (Exception current = exception; current != null; current = current.InnerException)
             {
@@ -1323,7 +1323,7 @@ namespace PELBETOR.Gas
             if (exception == null)
                 return builderToFill;
             else
-                indent = string.Format("Error [{0}]", (object)indexShowException);
+                indent = string.Format("Error [{0}]", indexShowException);
             if (exception != null && exception.GetType().ToString() == "Npgsql.NpgsqlException")
             {
                 builderToFill.AppendLine(Environment.NewLine);
@@ -1336,10 +1336,10 @@ namespace PELBETOR.Gas
             System.Action<string> action = (System.Action<string>)(prop =>
             {
                 PropertyInfo property = exception.GetType().GetProperty(prop);
-                object obj = property.GetValue((object)exception, (object[])null);
+                object obj = property.GetValue(exception, null);
                 if (obj == null)
                     return;
-                builderToFill.AppendFormat("{0}{1}: {2}{3}", (object)indent, (object)prop, (object)obj.ToString(), (object)Environment.NewLine);
+                builderToFill.AppendFormat("{0}{1}: {2}{3}", indent, prop, obj.ToString(), Environment.NewLine);
             });
             action("Message");
             action("HResult");
@@ -1348,33 +1348,33 @@ namespace PELBETOR.Gas
             action("StackTrace");
             action("TargetSite");
             foreach (DictionaryEntry dictionaryEntry in exception.Data)
-                builderToFill.AppendFormat("{0} {1} = {2}{3}", (object)indent, dictionaryEntry.Key, dictionaryEntry.Value, (object)Environment.NewLine);
+                builderToFill.AppendFormat("{0} {1} = {2}{3}", indent, dictionaryEntry.Key, dictionaryEntry.Value, Environment.NewLine);
             return builderToFill;
         }
 
         public static PropertyInfo GetProperty(object pObject, string pPropertyName)
         {
             if (pObject == null || !Enumerable.Any<PropertyInfo>((IEnumerable<PropertyInfo>)pObject.GetType().GetProperties()))
-                return (PropertyInfo)null;
+                return null;
             List<PropertyInfo> list = Enumerable.Where<PropertyInfo>((IEnumerable<PropertyInfo>)pObject.GetType().GetProperties(), (Func<PropertyInfo, bool>)(x => x.Name.ToLower() == pPropertyName.ToLower())).ToList<PropertyInfo>();
             if (Enumerable.Any<PropertyInfo>((IEnumerable<PropertyInfo>)list))
                 return Enumerable.First<PropertyInfo>((IEnumerable<PropertyInfo>)list);
-            return (PropertyInfo)null;
+            return null;
         }
 
         public static object GetValueProperty(object pObject, string pPropertyName)
         {
             if (pObject == null)
-                return (object)null;
+                return null;
             PropertyInfo property = CommonMethod.GetProperty(pObject, pPropertyName);
-            if (property != (PropertyInfo)null)
-                return property.GetValue(pObject, (object[])null);
-            return (object)null;
+            if (property != null)
+                return property.GetValue(pObject, null);
+            return null;
         }
 
         public static string GetAllValueMethod(MethodBase method, params object[] agrsParaValue)
         {
-            if (method == (MethodBase)null)
+            if (method == null)
                 return "";
             string allValueMethod = "";
             if (agrsParaValue != null && Enumerable.Count<object>((IEnumerable<object>)agrsParaValue) > 0)
@@ -1394,9 +1394,9 @@ namespace PELBETOR.Gas
                             try
                             {
                                 if (objArray[index] == null)
-                                    tupleList.Add(new Tuple<string, string, object>(parameters[index].Name, parameters[index].ParameterType.ToString(), (object)"NULL"));
-                                else if (((object)objArray[index]).GetType().ToString().Contains("DateTime"))
-                                    tupleList.Add(new Tuple<string, string, object>(parameters[index].Name, parameters[index].ParameterType.ToString(), (object)Convert.ToDateTime(objArray[index]).ToString("dd/MM/yyyy HH:mm:ss")));
+                                    tupleList.Add(new Tuple<string, string, object>(parameters[index].Name, parameters[index].ParameterType.ToString(), "NULL"));
+                                else if (objArray[index].GetType().ToString().Contains("DateTime"))
+                                    tupleList.Add(new Tuple<string, string, object>(parameters[index].Name, parameters[index].ParameterType.ToString(), Convert.ToDateTime(objArray[index]).ToString("dd/MM/yyyy HH:mm:ss")));
                                 else
                                     tupleList.Add(new Tuple<string, string, object>(parameters[index].Name, parameters[index].ParameterType.ToString(), objArray[index]));
                             }
@@ -1436,7 +1436,7 @@ namespace PELBETOR.Gas
             }
             catch (Exception ex)
             {
-                CommonMethod.LogException(ex, new StackFrame().GetMethod(), (object)searchOption, (object)searchPaterns);
+                CommonMethod.LogException(ex, new StackFrame().GetMethod(), searchOption, searchPaterns);
                 return new List<string>();
             }
         }
@@ -1447,7 +1447,7 @@ namespace PELBETOR.Gas
             Process[] processesByName = Process.GetProcessesByName(currentProcess.ProcessName);
             if (processesByName != null && processesByName.Length > 1)
             {
-                IEnumerable<Process> source = Enumerable.Where<Process>((IEnumerable<Process>)Enumerable.ToList<Process>((IEnumerable<Process>)processesByName), (Func<Process, bool>)(x => { try { return x.Id != currentProcess.Id && CommonMethod.EqualsIgnoreCase(x.MainModule.FileName, CommonVar.PathExeRuning); } catch { return false; } }));
+                IEnumerable<Process> source = processesByName.ToList().Where(x => { try { return x.Id != currentProcess.Id && CommonMethod.EqualsIgnoreCase(x.MainModule.FileName, CommonVar.PathExeRuning); } catch { return false; } });
                 if (source != null && source.Any<Process>())
                     return true;
             }
@@ -1512,7 +1512,7 @@ namespace PELBETOR.Gas
             try
             {
                 if (!pathFile.ExistsFile())
-                    return (List<Process>)null;
+                    return null;
                 List<Process> lstProcessKQ = new List<Process>();
                 List<string> stringList = new List<string>()
         {
@@ -1613,7 +1613,7 @@ namespace PELBETOR.Gas
         {
             get
             {
-                return CommonMethod.ToTFormat("{0} ({1})", (object)(CommonMethod.NameOS ?? ""), (object)(CommonMethod.OSBit ?? ""));
+                return CommonMethod.ToTFormat("{0} ({1})", CommonMethod.NameOS ?? "", CommonMethod.OSBit ?? "");
             }
         }
 
@@ -1625,7 +1625,7 @@ namespace PELBETOR.Gas
                 if (!pathBin.ExistsDirectory())
                     return;
                 List<string> dlls = CommonMethod.GetFilesDirectory(pathBin, SearchOption.AllDirectories, "*.dll");
-                if (dlls == null || !Enumerable.Any<string>((IEnumerable<string>)dlls))
+                if (dlls == null || !dlls.Any())
                 {
                     try
                     {
@@ -1635,9 +1635,9 @@ namespace PELBETOR.Gas
                     {
                     }
                 }
-                if (dlls != null && Enumerable.Any<string>((IEnumerable<string>)dlls))
+                if (dlls != null && dlls.Any())
                 {
-                    dlls = Enumerable.ToList<string>((IEnumerable<string>)Enumerable.ThenByDescending<string, DateTime>(Enumerable.OrderBy<string, string>((IEnumerable<string>)dlls, (Func<string, string>)(x => x.GetFileName())), (Func<string, DateTime>)(x => new FileInfo(x).LastWriteTime)));
+                    dlls = dlls.OrderBy(x => x.GetFileName()).ThenByDescending(x => new FileInfo(x).LastWriteTime).ToList();
                     dlls.ForEach((Action<string>)(x =>
                     {
                         if (!x.ExistsFile())
@@ -1657,7 +1657,7 @@ namespace PELBETOR.Gas
                 if (!pathBin.ExistsDirectory())
                     return;
                 List<string> files = CommonMethod.GetFilesDirectory(pathBin, SearchOption.AllDirectories, "*.*");
-                if (files != null && Enumerable.Any<string>((IEnumerable<string>)files))
+                if (files != null && files.Any())
                 {
                     files.ForEach((Action<string>)(x =>
                     {
