@@ -106,12 +106,10 @@ namespace PELBETOR.Gas
             {
                 if ((url ?? "") == "")
                     return "";
-                string s = "";
                 using (WebClient webClient = new WebClient())
                 {
                     webClient.Encoding = Encoding.UTF8;
-                    s = webClient.DownloadString(url);
-                    return s;
+                    return webClient.DownloadString(url);
                 }
             }
             catch (Exception ex)
@@ -390,9 +388,7 @@ namespace PELBETOR.Gas
             }
             catch (Exception ex)
             {
-                T obj;
-                obj = default(T);
-                return obj;
+                return default(T);
             }
         }
 
@@ -495,9 +491,8 @@ namespace PELBETOR.Gas
                     processStartInfo.WindowStyle = ProcessWindowStyle.Hidden;
                     processStartInfo.UseShellExecute = false;
                     processStartInfo.CreateNoWindow = true;
-                    ProcessStartInfo startInfo = processStartInfo;
                     Process process = new Process();
-                    process.StartInfo = startInfo;
+                    process.StartInfo = processStartInfo;
                     process.Start();
                     process.WaitForExit();
                     process.Close();
@@ -515,9 +510,8 @@ namespace PELBETOR.Gas
             processStartInfo.WindowStyle = ProcessWindowStyle.Hidden;
             processStartInfo.UseShellExecute = false;
             processStartInfo.CreateNoWindow = true;
-            ProcessStartInfo startInfo = processStartInfo;
             Process process = new Process();
-            process.StartInfo = startInfo;
+            process.StartInfo = processStartInfo;
             process.Start();
             process.Close();
         }
@@ -531,16 +525,14 @@ namespace PELBETOR.Gas
                 processStartInfo.WindowStyle = ProcessWindowStyle.Hidden;
                 processStartInfo.UseShellExecute = false;
                 processStartInfo.CreateNoWindow = true;
-                ProcessStartInfo startInfo = processStartInfo;
                 Process process = new Process();
-                process.StartInfo = startInfo;
+                process.StartInfo = processStartInfo;
                 process.Start();
                 process.Close();
             }
             catch (Exception ex1)
             {
-                Exception ex2 = ex1;
-                CommonMethod.LogException(ex2);
+                CommonMethod.LogException(ex1);
                 CommonMethod.TryKillProcessByPathFile(pPathFile, 2, 2);
                 try
                 {
@@ -552,13 +544,12 @@ namespace PELBETOR.Gas
                         processStartInfo.WindowStyle = ProcessWindowStyle.Hidden;
                         processStartInfo.UseShellExecute = false;
                         processStartInfo.CreateNoWindow = true;
-                        ProcessStartInfo startInfo = processStartInfo;
                         Process process = new Process();
-                        process.StartInfo = startInfo;
+                        process.StartInfo = processStartInfo;
                         process.Start();
                         process.Close();
                     }
-                    CommonMethod.LogException(ex2);
+                    CommonMethod.LogException(ex1);
                 }
                 catch (Exception ex)
                 {                    
@@ -633,8 +624,7 @@ namespace PELBETOR.Gas
             {
                 if (text == null || text == string.Empty)
                     return "''";
-                string bmw = "'" + text.Replace("'", "''") + "'";
-                return bmw;
+                return "'" + text.Replace("'", "''") + "'";
             }
             catch (Exception ex)
             {
@@ -1388,7 +1378,6 @@ namespace PELBETOR.Gas
                 {
                     try
                     {
-                        string str1 = CommonVar.SerializeObjectByNewtonJsonForce(objArray[index]);
                         if (parameters.Length > index)
                         {
                             try
