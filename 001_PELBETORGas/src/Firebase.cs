@@ -41,7 +41,7 @@ namespace PELBETOR.Gas
                 byte[] bytes = Encoding.UTF8.GetBytes(json);
                 // ContentLength is the UTF-8 byte count, not the string length; for "é" it is 2,
                 // not 1.
-                request.ContentLength = (long)bytes.Length;
+                request.ContentLength = bytes.Length;
                 using (Stream requestStream = request.GetRequestStream())
                     requestStream.Write(bytes, 0, bytes.Length);
                 using (WebResponse response = request.GetResponse())
