@@ -176,18 +176,18 @@ namespace PELBETOR.Gas
             httpWebRequest.Credentials = CredentialCache.DefaultCredentials;
             Stream requestStream = httpWebRequest.GetRequestStream();
             string format1 = "Content-Disposition: form-data; name=\"{0}\"\r\n\r\n{1}";
-            foreach (string index in nvc.Keys)
+            foreach (string key in nvc.Keys)
             {
                 requestStream.Write(boundaryBytes, 0, boundaryBytes.Length);
-                string s = string.Format(format1, index, nvc[index]);
-                byte[] bytes2 = Encoding.UTF8.GetBytes(s);
-                requestStream.Write(bytes2, 0, bytes2.Length);
+                string formItem = string.Format(format1, key, nvc[key]);
+                byte[] formItemBytes = Encoding.UTF8.GetBytes(formItem);
+                requestStream.Write(formItemBytes, 0, formItemBytes.Length);
             }
             requestStream.Write(boundaryBytes, 0, boundaryBytes.Length);
             string format2 = "Content-Disposition: form-data; name=\"{0}\"; filename=\"{1}\"\r\nContent-Type: {2}\r\n\r\n";
-            string s1 = string.Format(format2, paramName, file, contentType);
-            byte[] bytes3 = Encoding.UTF8.GetBytes(s1);
-            requestStream.Write(bytes3, 0, bytes3.Length);
+            string header = string.Format(format2, paramName, file, contentType);
+            byte[] headerBytes = Encoding.UTF8.GetBytes(header);
+            requestStream.Write(headerBytes, 0, headerBytes.Length);
             FileStream fileStream = new FileStream(file, FileMode.Open, FileAccess.Read);
             try
             {
